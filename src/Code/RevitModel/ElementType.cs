@@ -1,0 +1,24 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Fabrication;
+using RevitServices.Persistence;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.DesignScript.Runtime;
+using RevitServices.Transactions;
+
+namespace RevitModel
+{
+    public static class ElementType
+    {
+        public static Revit.Elements.Element Element(Revit.Elements.Element elementType)
+        {
+            Element type = elementType.InternalElement;
+            Document doc = type.Document;
+            List<Element> elements = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(new ElementCategoryFilter(type.Category.Id)).ToElements().ToList();
+           
+            return Revit.Elements.ElementWrapper.ToDSType(elements.FirstOrDefault(), true);
+           
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace MEP
+{
+    internal class Electrical
+    {
+        public Electrical() { }
+    }
+}

@@ -1,0 +1,225 @@
+using System;
+using System.Linq;
+using System.Collections;
+using System.Collections.Generic;
+using Autodesk.DesignScript.Geometry;
+using Autodesk.DesignScript.Runtime;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Plumbing;
+using Revit.Elements;
+using Revit.GeometryConversion;
+using RevitServices.Persistence;
+using RevitServices.Transactions;
+using Dynamo.Graph.Nodes;
+using Autodesk.Revit.UI;
+using Document = Autodesk.Revit.DB.Document;
+using ConnectorSet = Autodesk.Revit.DB.ConnectorSet;
+using FamilyInstance = Autodesk.Revit.DB.FamilyInstance;
+using Point = Autodesk.DesignScript.Geometry.Point;
+using Element = Revit.Elements.Element;
+using RevitModel;
+
+namespace MEP
+{
+    public class Pipes
+    {
+        private Pipes()
+        {
+        }
+        [MultiReturn(new string[] { "PipeTypes", "nameTypes" })]
+        [IsVisibleInDynamoLibrary(true)]
+        public static IDictionary AllPipeTypes([DefaultArgumentAttribute("null")]Document doc ,bool fresh = true)
+        {
+            List<Element> Pipe = new List<Element>();
+            List<string> PipeTypes = new List<string>();
+            var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
+            var pipe = (IList<Autodesk.Revit.DB.Element>)new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType)).ToList();
+            foreach (var type in pipe)
+            {
+                var StructuralP = (PipeType)type;
+                Pipe.Add(StructuralP.ToDSType(true));
+                PipeTypes.Add(type.Name);
+            }
+            return new Dictionary<string, object>
+            {
+                { "PipeTypes", Pipe },
+                { "nameTypes", PipeTypes }
+            };
+        }
+        [IsVisibleInDynamoLibrary(true)]
+        [MultiReturn(new string[] { "Element", "Result" })]
+        [NodeCategory("Create")]
+        public static IDictionary AddInsulation([DefaultArgumentAttribute("null")]Document doc , List<Element> elements, Element pipeInsulationType, double insulationThickness)
+        {
+            var Doc = elements.FirstOrDefault().InternalElement.Document;
+            var InType = Doc.GetElement(pipeInsulationType.UniqueId).Id;
+            insulationThickness = insulationThickness * 0.00328084;
+            string result;
+            try
+            {
+                foreach (Element p in elements)
+                {
+                    TransactionManager.Instance.EnsureInTransaction(Doc);
+                    var d = Doc.GetElement(p.UniqueId).Id;
+                    Autodesk.Revit.DB.Plumbing.PipeInsulation insulation = Autodesk.Revit.DB.Plumbing.PipeInsulation.Create(Doc, d, InType, insulationThickness);
+                    TransactionManager.Instance.TransactionTaskDone();
+                }
+                result = "Executed";
+            }
+            catch (Exception e)
+            {
+                result = e.Message;
+            }
+            return new Dictionary<string, object>
+            {
+                { "Element", elements },
+                { "Result", result }
+            };
+        }
+        public static Element GetInsulation(Element Pipe)
+        {
+            var PIPE = (Autodesk.Revit.DB.Plumbing.Pipe)Pipe.InternalElement;
+
+            if (PIPE == null)
+            {
+                throw new ArgumentNullException("Pipe");
+            }
+            var status = PIPE.Document;
+
+            FilteredElementCollector collector = new FilteredElementCollector(status)
+                    .OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeInsulation));
+
+            Element insulation = null;
+
+            foreach (Autodesk.Revit.DB.Plumbing.PipeInsulation _insulation in collector)
+            {
+                var hostId = _insulation.HostElementId == PIPE.Id;
+                if (hostId){ insulation = _insulation.ToDSType(true);}
+                }
+                return insulation;
+        }
+        [MultiReturn(new string[] { "insulation", "name" })]
+        [IsVisibleInDynamoLibrary(true)]
+        public static IDictionary AllInsulation([DefaultArgumentAttribute("null")]Document doc, bool fresh = true)
+        {
+            List<Element> insulations = new List<Element>();
+            List<string> insulationsname = new List<string>();
+            var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
+            var pipe = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulation)).ToElements().ToList();
+            foreach (var type in pipe)
+            {
+                insulations.Add(type.ToDSType(true));
+                insulationsname.Add(type.Name);
+            }
+            return new Dictionary<string, object>
+            {
+                { "insulation", insulations },
+                { "name", insulationsname }
+            };
+
+        }
+        [MultiReturn(new string[] { "insulationType", "name" })]
+        public static IDictionary AllInsulationType([DefaultArgumentAttribute("null")]Document doc, bool fresh = true)
+        {
+            List<Element> insulationsTypes = new List<Element>();
+            List<string> insulationsTypesname = new List<string>();
+            var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
+            var insula = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulation)).ToElements().ToList();
+            foreach (var type in insula)
+            {
+                var typeId = type.GetTypeId();
+                insulationsTypes.Add(Doc.GetElement(typeId).ToDSType(true));
+                insulationsTypesname.Add(type.Name);
+            }
+            return new Dictionary<string, object>
+            {
+                { "insulationType", insulationsTypes },
+                { "name", insulationsTypesname }
+            };
+
+        }
+        [IsVisibleInDynamoLibrary(true)]
+        [NodeCategory("Query")]
+        public static Connector FindConnectedTo(Element pipesElement, Point Point)
+        {
+            var pipe = pipesElement.InternalElement as Autodesk.Revit.DB.Plumbing.Pipe;
+            var first = FindConnector(pipe, Point);
+            ConnectorSet conectors = first.AllRefs;
+            foreach (Connector con in conectors)
+            {
+                if (con.Owner.Id.IntegerValue != pipe.Id.IntegerValue && con.ConnectorType == Autodesk.Revit.DB.ConnectorType.End)
+                {
+                    return con;
+                }
+            }
+            return null;
+        }
+        internal static Connector FindConnector(Autodesk.Revit.DB.Plumbing.Pipe pipe, Point conXYZ)
+        {
+            ConnectorSet connectorSet = pipe.ConnectorManager.Connectors;
+            foreach (Connector con in connectorSet)
+            {
+                if (con.Origin.IsAlmostEqualTo(conXYZ.ToXyz(true)))
+                {
+                    return con;
+                }
+            }
+            return null;
+        }
+        internal static double FootToMm(double length)
+        {
+            return length * 12 * 25.4;
+        }
+        internal static string FootToMmString(double a)
+        {
+            return FootToMm(a).ToString("0.##").PadLeft(8);
+        }
+        [MultiReturn(new string[] { "NominalDiameter", "InnerDiameter", "OuterDiameter" })]
+        [NodeCategory("Action")]
+        public static IDictionary SegmentSizes([DefaultArgumentAttribute("null")]Document doc)
+        {
+            var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
+            var filter = new FilteredElementCollector(Doc).OfClass(typeof(Segment));
+            var  nominal = new List<double>();
+            var inner = new List<double>();
+            var Outer = new List<double>();
+            
+            foreach (var fil in filter)
+            {
+                var seg = (Segment)fil;
+                foreach (var item in seg.GetSizes())
+                {
+                    nominal.Add(item.NominalDiameter);
+                    inner.Add(item.InnerDiameter);
+                    Outer.Add(item.OuterDiameter);
+                }
+            }
+            return new Dictionary<string, object>
+            {
+                {"NominalDiameter", nominal},
+                {"InnerDiameter", inner},
+                {"OuterDiameter", Outer}
+            };
+
+        }
+        [MultiReturn(new string[] { "systemTypes", "name" })]
+        public static IDictionary AllSystemtype([DefaultArgumentAttribute("null")]Document doc ,bool fresh = true)
+        {
+            List<Element> systemtype = new List<Element>();
+            List<string> systemtypename = new List<string>();
+            var Doc = doc ?? Documents.Current();
+            var system = new FilteredElementCollector(Doc).OfClass(typeof(PipingSystemType)).ToElements().ToList();
+            foreach (var type in system)
+            {
+                systemtype.Add(type.ToDSType(true));
+                systemtypename.Add(type.Name);
+            }
+            return new Dictionary<string, object>
+            {
+                { "systemTypes", systemtype },
+                { "name", systemtypename }
+            };
+
+        }
+    }
+}

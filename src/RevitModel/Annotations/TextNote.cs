@@ -1,0 +1,291 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.DesignScript.Geometry;
+using Autodesk.DesignScript.Runtime;
+using Autodesk.Revit.DB;
+using Dynamo.Graph.Nodes;
+using Revit.Elements;
+using Revit.Elements.InternalUtilities;
+using Revit.GeometryConversion;
+using RevitServices.Persistence;
+using RevitServices.Transactions;
+using Document = Autodesk.Revit.DB.Document;
+using Curve = Autodesk.Revit.DB.Curve;
+using Line = Autodesk.Revit.DB.Line;
+using View = Autodesk.Revit.DB.View;
+using Geometry = Autodesk.DesignScript.Geometry.Geometry;
+using Rectangle = Autodesk.DesignScript.Geometry.Rectangle;
+using Point = Autodesk.DesignScript.Geometry.Point;
+using Element = Revit.Elements.Element;
+
+namespace RevitModel
+{
+    public static class TextNote
+    {
+        [NodeName("OutLine")]
+        [NodeCategory("Query")]
+        public static Geometry OutLine(Element textnote)
+        {
+            Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
+            double angle = Angle(textnote);
+            Autodesk.Revit.DB.TextNote Textnote = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
+            TransactionManager.Instance.EnsureInTransaction(doc);
+            if (Textnote is null)
+            {
+                throw new System.ArgumentNullException(nameof(textnote));
+            }
+            Element txtnote = textnote.Rotate(180 - angle);
+            TransactionManager.Instance.TransactionTaskDone();
+            TransactionManager.Instance.ForceCloseTransaction();
+            TransactionManager.Instance.EnsureInTransaction(doc);
+            Autodesk.Revit.DB.ElementId viewId = txtnote.InternalElement.OwnerViewId;
+            View ownerView = (View)doc.GetElement(viewId);
+            BoundingBoxXYZ box = txtnote.InternalElement.get_BoundingBox(ownerView);
+            XYZ center = (box.Min + box.Max) / 2;
+            Point point1 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Min.X, box.Min.Y, 0), true);
+            Point point2 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Max.X, box.Min.Y, 0), true);
+            Point point3 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Max.X, box.Max.Y, 0), true);
+            Point point4 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Min.X, box.Max.Y, 0), true);
+            Rectangle rectangle = Rectangle.ByCornerPoints(new List<Point>() { point1, point2, point3, point4 }) as Rectangle;
+            var rotatedRect = (Geometry)(rectangle.Rotate(GeometryPrimitiveConverter.ToPoint(center, true), Vector.ZAxis(), angle));
+            Rotate(txtnote, angle);
+            TransactionManager.Instance.TransactionTaskDone();
+            TransactionManager.Instance.ForceCloseTransaction();
+            return rotatedRect;
+        }
+
+        public static Point UpDirection(Element textnote)
+        {
+            Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            return t.UpDirection.ToPoint();
+        }
+        
+        public static Point BaseDirection(Element textnote)
+        {
+            Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            return t.BaseDirection.ToPoint();
+        }
+        
+        public static Point Coord(Element textnote)
+        {
+            Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            return t.Coord.ToPoint();
+        }
+
+        public static String Text(Element textnote)
+        {
+            Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            return t.Text;
+        }
+        
+        public static double Angle(Element textnote, bool round = false)
+        {
+            Point pt_up = UpDirection(textnote);
+            Vector vec_up = Vector.ByCoordinates(0, 1, 0);
+            double angle = vec_up.AngleWithVector(Vector.ByCoordinates(pt_up.X, pt_up.Y, pt_up.Z));
+            Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            double t_xBaseDirection = t.BaseDirection.X;
+            double t_yBaseDirection = t.BaseDirection.Y;
+            double t_xUpDirection = t.UpDirection.X;
+            double t_yUpDirection = t.UpDirection.Y;
+            if (t_xBaseDirection <= 0 && t_yBaseDirection >= 0 && t_xUpDirection >= 0 && t_yUpDirection >= 0)
+            {
+                return round ? Math.Round(angle): angle;
+            }
+            else if(t_xBaseDirection >= 0 && t_yBaseDirection >= 0 && t_xUpDirection <= 0 && t_yUpDirection >= 0)
+            {
+                return round ? Math.Round(angle) : angle;
+            }
+            else if(t_xBaseDirection <= 0 && t_yBaseDirection >= 0 && t_xUpDirection <= 0 && t_yUpDirection <= 0)
+            {
+                return round ? Math.Round(angle) : angle;
+            }
+            else if(t_xBaseDirection <= 0 && t_yBaseDirection <= 0 && t_xUpDirection >= 0 && t_yUpDirection <= 0)
+            {
+                return round ? Math.Round(360 - angle) : 360 - angle;
+            }
+            else if (t_xBaseDirection >= 0 && t_yBaseDirection <= 0 && t_xUpDirection >= 0 && t_yUpDirection >= 0)
+            {
+                return round ? Math.Round(360 - angle) : 360 - angle;
+            }
+            else
+            {
+                return angle;
+            }
+        }
+        
+        public static Element Rotate(this Element textnote, double? angle)
+        {
+            Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
+            Autodesk.Revit.DB.TextNote Textnote = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
+            TransactionManager.Instance.EnsureInTransaction(doc);
+            if (Textnote is null)
+            {
+                throw new System.ArgumentNullException(nameof(textnote));
+            }
+            BoundingBoxXYZ bb = Textnote.get_BoundingBox(null);
+            if (bb is null)
+            {
+                ElementId viewId = Textnote.OwnerViewId;
+                View ownerView = (View)doc.GetElement(viewId);
+                bb = textnote.InternalElement.get_BoundingBox(ownerView);
+            }
+            XYZ center = (bb.Min + bb.Max) / 2;
+            XYZ center2 = new XYZ (center.X, center.Y, center.Z + 200);
+            Line axis = Autodesk.Revit.DB.Line.CreateBound(center, center2);
+            double? radangle = angle * Math.PI;
+            double? radang = radangle / 180;
+            ElementTransformUtils.RotateElement(doc, Textnote.Id, axis, (double)radang);
+            TransactionManager.Instance.TransactionTaskDone();
+            return textnote;
+        }
+        
+        public static Element Copy(Element textnote, Element view, bool copyleader = false)
+        {
+            View _doc = view.InternalElement as View;
+            Document doc = DocumentManager.Instance.CurrentDBDocument;
+            try
+            {
+                Autodesk.Revit.DB.TextNote TextNote = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+                XYZ coord = TextNote.Coord;
+                TextNoteOptions options = new TextNoteOptions();
+                options.TypeId = TextNote.GetTypeId();
+                options.HorizontalAlignment = TextNote.HorizontalAlignment;
+                options.VerticalAlignment = TextNote.VerticalAlignment;
+                string str = TextNote.Text;
+                TransactionManager.Instance.EnsureInTransaction(doc);
+                Autodesk.Revit.DB.TextNote textnot = Autodesk.Revit.DB.TextNote.Create(doc, _doc.Id, coord, str, options);
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
+                TransactionManager.Instance.EnsureInTransaction(doc);
+                BoundingBoxXYZ bb = textnot.get_BoundingBox(null);
+                if (bb is null)
+                {
+                    ElementId viewId = textnot.OwnerViewId;
+                    _doc = (View)doc.GetElement(viewId);
+                    bb = textnot.get_BoundingBox(_doc);
+                }
+                XYZ center = (bb.Min + bb.Max) / 2;
+                XYZ center2 = new XYZ(center.X, center.Y, center.Z + 200);
+                Line axis = Autodesk.Revit.DB.Line.CreateBound(center, center2);
+                double angle = Angle(textnote);
+                ElementTransformUtils.RotateElement(doc, textnot.Id, axis, angle * Math.PI/180);
+                textnot.Coord = TextNote.Coord;
+                TransactionManager.Instance.TransactionTaskDone();
+                if (copyleader)
+                {
+                    IList<Autodesk.Revit.DB.Leader> leaders = TextNote.GetLeaders();
+                    foreach (Autodesk.Revit.DB.Leader leader in leaders)
+                    {
+                        XYZ anchor = leader.Anchor;
+                        XYZ elbow = leader.Elbow;
+                        XYZ end = leader.End;
+                        string str2 = leader.LeaderShape.ToString();
+                        if (str2 == "Straight" || str2 == "Kinked" )
+                        {
+                            var lType = TextNoteLeaderTypes.TNLT_STRAIGHT_L;
+                            TransactionManager.Instance.EnsureInTransaction(doc);
+                            Autodesk.Revit.DB.Leader leader2_1 = textnot.AddLeader(lType);
+                            leader2_1.End = new XYZ(end.X, end.Y, end.Z);
+                            leader2_1.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                        }
+                        if (str2 == "Arc")
+                        {
+                            var lType = TextNoteLeaderTypes.TNLT_ARC_L;
+                            TransactionManager.Instance.EnsureInTransaction(doc);
+                            Autodesk.Revit.DB.Leader leader2_2 = textnot.AddLeader(lType);
+                            leader2_2.End = new XYZ(end.X, end.Y, end.Z);
+                            leader2_2.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                            TransactionManager.Instance.TransactionTaskDone();
+                        }
+                    }
+                }
+                return textnot.ToDSType(true);
+                
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+        
+        public static Element SetText(Element Textnote, string Value)
+        {
+            Autodesk.Revit.DB.Document dm = DocumentManager.Instance.CurrentDBDocument;
+            Autodesk.Revit.DB.TextNote textnote = Textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            TransactionManager.Instance.EnsureInTransaction(dm);
+            textnote.Text = Value;
+            TransactionManager.Instance.TransactionTaskDone();
+            return textnote.ToDSType(true);
+        }
+
+        [MultiReturn(new[] { "Anchor", "Elbow", "End", "LeaderShape"})]
+        public static IDictionary Leaders(Element TextNote)
+        {
+            Autodesk.Revit.DB.TextNote TNote = TextNote.InternalElement as Autodesk.Revit.DB.TextNote;
+            IList<Autodesk.Revit.DB.Leader> ldrs = TNote.GetLeaders();
+            if (ldrs.Any())
+            {
+                return new Dictionary<string, object>
+                {
+                    { "Anchor",      ldrs.Select(x => x.Anchor.ToPoint(true)) },
+                    { "Elbow",      ldrs.Select(x => x.Elbow.ToPoint(true)) },
+                    { "End",      ldrs.Select(x => x.End.ToPoint(true)) },
+                    { "LeaderShape",      ldrs.Select(x => x.LeaderShape.ToString()) },
+                };
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        public static Element CreateLeaderStraight(Element Textnote, Point Elbow, Point End)
+        {
+            XYZ elbow = Elbow.ToXyz(true);
+            XYZ end = End.ToXyz(true);
+            Autodesk.Revit.DB.TextNote TNote = Textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            Document doc = DocumentManager.Instance.CurrentDBDocument;
+            try
+            {
+                var lType = TextNoteLeaderTypes.TNLT_STRAIGHT_L;
+                TransactionManager.Instance.EnsureInTransaction(doc);
+                Autodesk.Revit.DB.Leader leader2_1 = TNote.AddLeader(lType);
+                leader2_1.End = new XYZ(end.X, end.Y, end.Z);
+                leader2_1.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
+                return TNote.ToDSType(true);
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+        
+        public static Element CreateLeaderArc(Element Textnote, Point Elbow, Point End)
+        {
+            XYZ elbow = Elbow.ToXyz(true);
+            XYZ end = End.ToXyz(true);
+            Autodesk.Revit.DB.TextNote TNote = Textnote.InternalElement as Autodesk.Revit.DB.TextNote;
+            Document doc = DocumentManager.Instance.CurrentDBDocument;
+            try
+            {
+                var lType = TextNoteLeaderTypes.TNLT_ARC_L;
+                TransactionManager.Instance.EnsureInTransaction(doc);
+                Autodesk.Revit.DB.Leader leader2_1 = TNote.AddLeader(lType);
+                leader2_1.End = new XYZ(end.X, end.Y, end.Z);
+                leader2_1.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
+                return TNote.ToDSType(true);
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using Autodesk.DesignScript.Runtime;
+using Dynamo.Graph.Nodes;
+using RevitServices.Persistence;
+using Revit.Elements;
+using Revit.Elements.InternalUtilities;
+using RevitServices.Transactions;
+
+
+namespace RevitModel
+{
+    public static class Titleblock
+    {
+
+        [MultiReturn(new[] { "width", "height" })]
+        [NodeCategory("Query")]
+        [NodeSearchTags("size", "title block")]
+        public static System.Collections.IDictionary Size(Revit.Elements.Element titleblock)
+        {
+            Autodesk.Revit.DB.Element ele = titleblock.InternalElement;
+            Document doc = ele.Document;
+
+            string width = ele.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsValueString();
+            double.TryParse(width, out double height_double_w);
+
+            string height = ele.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsValueString();
+            double.TryParse(height, out double height_double_h);
+
+            return new Dictionary<string, object>
+            {
+                {"width", height_double_w},
+                { "height", height_double_h}
+            };
+        }
+
+    }
+}

@@ -1,0 +1,24 @@
+namespace RevitModel
+{
+	using Autodesk.DesignScript.Runtime;
+	using Autodesk.Revit.DB;
+	using Autodesk.Revit.UI.Selection;
+	[IsVisibleInDynamoLibrary(false)]
+	public class CategorySelectionFilter : ISelectionFilter
+	{
+		static string category;
+		public CategorySelectionFilter(string cat)
+		{
+			category = cat;
+		}
+		public bool AllowElement(Element element)
+		{
+							
+			return element.Category.Name == category;
+		}
+		public bool AllowReference(Reference refer, XYZ point)
+		{
+			return false;
+		}
+	}
+}
