@@ -21,7 +21,7 @@ namespace RevitModel
         private FamilyInstance()
         {
         }
-        public static Element Family(Element familyinstance)
+        public static Rvt.Element Family(Rvt.Element familyinstance)
         {
             Rdb.FamilyInstance element = familyinstance.InternalElement as Rdb.FamilyInstance;
             Rdb.Family family = element.Symbol.Family;
@@ -29,10 +29,10 @@ namespace RevitModel
 
 
         }
-        public static List<Element> GetAllFamilyInstance([DefaultArgument("null")] Rdb.Document doc, bool fresh = true)
+        public static List<Rvt.Element> GetAllFamilyInstance([DefaultArgument("null")] Rdb.Document doc, bool fresh = true)
         {
             Rdb.Document document = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            List<Element> respond = new List<Element>();
+            List<Rvt.Element> respond = new List<Rvt.Element>();
             IList<Rdb.Element> elements = new Rdb.FilteredElementCollector(document)
              .OfClass(typeof(Rdb.FamilyInstance))
              .ToElements();
@@ -93,7 +93,7 @@ namespace RevitModel
             }
             return boolean;
         }
-        internal static bool IsShared(FamilyParameter familyParameter)
+        internal static bool IsShared(Rdb.FamilyParameter familyParameter)
         {
             MethodInfo method = familyParameter.GetType().GetMethod(
               "getParameter",
@@ -104,8 +104,8 @@ namespace RevitModel
                 throw new InvalidOperationException(
                   "Could not find getParameter method");
             }
-            Parameter parameter = method.Invoke(
-              familyParameter, new object[] { }) as Parameter;
+            Rdb.Parameter parameter = method.Invoke(
+              familyParameter, new object[] { }) as Rdb.Parameter;
             return null != parameter && parameter.IsShared;
         }
         [IsVisibleInDynamoLibrary(true)]
@@ -197,7 +197,7 @@ namespace RevitModel
 
             return back;
         }
-        public static Element DuplicateFamilyType(Rvt.Element familyinstance, string nameType)
+        public static Rvt.Element DuplicateFamilyType(Rvt.Element familyinstance, string nameType)
         {
             Rdb.Element element = familyinstance.InternalElement;
             Rdb.FamilyInstance FamilyInstance = (Rdb.FamilyInstance)element;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.ExtensibleStorage;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
 using System.Linq;
@@ -159,7 +158,7 @@ namespace RevitModel
             try
             {
                 var element2 = element.InternalElement;
-                var input = (FamilyInstance)element2;
+                var input = (Autodesk.Revit.DB.FamilyInstance)element2;
                 family = input.Symbol.Family;
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
@@ -294,7 +293,7 @@ namespace RevitModel
             var input = element.InternalElement;
             try
             {
-                FamilyInstance fi = doc.GetElement(input.Id) as FamilyInstance;
+                Autodesk.Revit.DB.FamilyInstance fi = doc.GetElement(input.Id) as Autodesk.Revit.DB.FamilyInstance;
 
                 family = fi.Symbol.Family;
 

@@ -9,7 +9,6 @@ using RevitServices.Persistence;
 using RevitServices.Transactions;
 using Autodesk.Revit.DB.Mechanical;
 using System.Linq;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Plumbing;
 using Dynamo.Graph.Nodes;
 using Autodesk.DesignScript.Runtime;

@@ -8,19 +8,16 @@ using DS = Autodesk.DesignScript.Geometry;
 
 using Autodesk.DesignScript.Runtime;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Architecture;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
 using Revit.GeometryConversion;
 using Revit.Elements;
-using Revit.Elements.InternalUtilities;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Mechanical;
 
 using DynRevitServices = RevitServices.Persistence;
 
 using Autodesk.DesignScript.Geometry;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Electrical;
 using DynaMEP.Systems;
 

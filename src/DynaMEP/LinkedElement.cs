@@ -13,7 +13,6 @@ using Autodesk.DesignScript.Geometry;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
 using Autodesk.DesignScript.Runtime;
-using Revit.Elements.InternalUtilities;
 
 using Dynamo.Graph.Nodes;
 using Revit.Elements;
@@ -21,11 +20,9 @@ using Revit.GeometryConversion;
 
 using View = Revit.Elements.Views.View;
 using Level = Revit.Elements.Level;
-using Revit.Application;
 using Revit;
 
 using DynaMEP.Systems;
-using Revit.GeometryReferences;
 using Document = Autodesk.Revit.DB.Document;
 using RevitLinkInstance = Autodesk.Revit.DB.RevitLinkInstance;
 

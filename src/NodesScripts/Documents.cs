@@ -7,7 +7,6 @@ using Autodesk.Revit.UI.Selection;
 using Autodesk.DesignScript.Runtime;
 
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.ExtensibleStorage;
 
 using RevitServices.Persistence;
 using RevitServices.Transactions;

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Fabrication;
 using RevitServices.Persistence;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,9 +11,9 @@ namespace RevitModel
     {
         public static Revit.Elements.Element Element(Revit.Elements.Element elementType)
         {
-            Element type = elementType.InternalElement;
+            Autodesk.Revit.DB.Element type = elementType.InternalElement;
             Document doc = type.Document;
-            List<Element> elements = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(new ElementCategoryFilter(type.Category.Id)).ToElements().ToList();
+            List<Autodesk.Revit.DB.Element> elements = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(new ElementCategoryFilter(type.Category.Id)).ToElements().ToList();
            
             return Revit.Elements.ElementWrapper.ToDSType(elements.FirstOrDefault(), true);
            

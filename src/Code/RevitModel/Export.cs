@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Fabrication;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.DesignScript.Runtime;

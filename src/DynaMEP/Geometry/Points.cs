@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.DesignScript.Runtime;
-using Autodesk.DynamoServices;
 using Autodesk.Revit.DB;
 using RevitServices.Persistence;
 using Revit.GeometryConversion;
@@ -196,14 +195,14 @@ namespace Geometry
         /// <param name="point">Points to convert.</param>
         /// <returns name="lines">Resulting lines.</returns>
         /// <search>toline</search>
-        public static List<Line> Toline(IEnumerable<ProtoGeometry.Point> point) //IEnumerable为可遍历
+        public static List<ProtoGeometry.Line> Toline(IEnumerable<ProtoGeometry.Point> point) //IEnumerable为可遍历
         {
             //点集合创建多段线
             var curves1 = PolyCurve.ByPoints(point,false);
             //新建多段线转曲线数组并分解线段
             var curves2 = curves1.Curves();
             //新建存储转换曲线集合
-            var slist = new List<Line>();
+            var slist = new List<ProtoGeometry.Line>();
             //遍历分解线段
             foreach (var p in curves2)
             {
@@ -299,7 +298,7 @@ namespace Geometry
             return false;
         }
 
-        public static bool IsInner(XYZ point, List<Line> boundary)
+        public static bool IsInner(XYZ point, List<ProtoGeometry.Line> boundary)
         {
             var min1 = boundary.Min(m => m.StartPoint.X);
             var max1 = boundary.Max(m => m.StartPoint.X);
@@ -319,7 +318,7 @@ namespace Geometry
         {
             try
             {
-                var line = Line.ByStartPointEndPoint(point1, point2);
+                var line = ProtoGeometry.Line.ByStartPointEndPoint(point1, point2);
                 return line.Length <= distance;
             }
             catch (Exception)

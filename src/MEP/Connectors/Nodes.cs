@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.DesignScript.Geometry;
 using Autodesk.DesignScript.Runtime;
-using Autodesk.DesignScript.Interfaces;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Revit.Elements;

@@ -7,7 +7,6 @@ using Autodesk.DesignScript.Runtime;
 using Autodesk.Revit.DB;
 using Dynamo.Graph.Nodes;
 using Revit.Elements;
-using Revit.Elements.InternalUtilities;
 using Revit.GeometryConversion;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
@@ -15,7 +14,6 @@ using Document = Autodesk.Revit.DB.Document;
 using Curve = Autodesk.Revit.DB.Curve;
 using Line = Autodesk.Revit.DB.Line;
 using View = Autodesk.Revit.DB.View;
-using Geometry = Autodesk.DesignScript.Geometry.Geometry;
 using Rectangle = Autodesk.DesignScript.Geometry.Rectangle;
 using Point = Autodesk.DesignScript.Geometry.Point;
 using Element = Revit.Elements.Element;
@@ -26,7 +24,7 @@ namespace RevitModel
     {
         [NodeName("OutLine")]
         [NodeCategory("Query")]
-        public static Geometry OutLine(Element textnote)
+        public static Autodesk.DesignScript.Geometry.Geometry OutLine(Revit.Elements.Element textnote)
         {
             Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
             double angle = Angle(textnote);
@@ -36,7 +34,7 @@ namespace RevitModel
             {
                 throw new System.ArgumentNullException(nameof(textnote));
             }
-            Element txtnote = textnote.Rotate(180 - angle);
+            Revit.Elements.Element txtnote = textnote.Rotate(180 - angle);
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
             TransactionManager.Instance.EnsureInTransaction(doc);
@@ -49,38 +47,38 @@ namespace RevitModel
             Point point3 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Max.X, box.Max.Y, 0), true);
             Point point4 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Min.X, box.Max.Y, 0), true);
             Rectangle rectangle = Rectangle.ByCornerPoints(new List<Point>() { point1, point2, point3, point4 }) as Rectangle;
-            var rotatedRect = (Geometry)(rectangle.Rotate(GeometryPrimitiveConverter.ToPoint(center, true), Vector.ZAxis(), angle));
+            var rotatedRect = (Autodesk.DesignScript.Geometry.Geometry)(rectangle.Rotate(GeometryPrimitiveConverter.ToPoint(center, true), Vector.ZAxis(), angle));
             Rotate(txtnote, angle);
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
             return rotatedRect;
         }
 
-        public static Point UpDirection(Element textnote)
+        public static Point UpDirection(Revit.Elements.Element textnote)
         {
             Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
             return t.UpDirection.ToPoint();
         }
         
-        public static Point BaseDirection(Element textnote)
+        public static Point BaseDirection(Revit.Elements.Element textnote)
         {
             Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
             return t.BaseDirection.ToPoint();
         }
         
-        public static Point Coord(Element textnote)
+        public static Point Coord(Revit.Elements.Element textnote)
         {
             Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
             return t.Coord.ToPoint();
         }
 
-        public static String Text(Element textnote)
+        public static String Text(Revit.Elements.Element textnote)
         {
             Autodesk.Revit.DB.TextNote t = textnote.InternalElement as Autodesk.Revit.DB.TextNote;
             return t.Text;
         }
         
-        public static double Angle(Element textnote, bool round = false)
+        public static double Angle(Revit.Elements.Element textnote, bool round = false)
         {
             Point pt_up = UpDirection(textnote);
             Vector vec_up = Vector.ByCoordinates(0, 1, 0);
@@ -116,7 +114,7 @@ namespace RevitModel
             }
         }
         
-        public static Element Rotate(this Element textnote, double? angle)
+        public static Revit.Elements.Element Rotate(this Revit.Elements.Element textnote, double? angle)
         {
             Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
             Autodesk.Revit.DB.TextNote Textnote = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
@@ -142,7 +140,7 @@ namespace RevitModel
             return textnote;
         }
         
-        public static Element Copy(Element textnote, Element view, bool copyleader = false)
+        public static Revit.Elements.Element Copy(Revit.Elements.Element textnote, Revit.Elements.Element view, bool copyleader = false)
         {
             View _doc = view.InternalElement as View;
             Document doc = DocumentManager.Instance.CurrentDBDocument;
@@ -211,7 +209,7 @@ namespace RevitModel
             }
         }
         
-        public static Element SetText(Element Textnote, string Value)
+        public static Revit.Elements.Element SetText(Revit.Elements.Element Textnote, string Value)
         {
             Autodesk.Revit.DB.Document dm = DocumentManager.Instance.CurrentDBDocument;
             Autodesk.Revit.DB.TextNote textnote = Textnote.InternalElement as Autodesk.Revit.DB.TextNote;
@@ -222,7 +220,7 @@ namespace RevitModel
         }
 
         [MultiReturn(new[] { "Anchor", "Elbow", "End", "LeaderShape"})]
-        public static IDictionary Leaders(Element TextNote)
+        public static IDictionary Leaders(Revit.Elements.Element TextNote)
         {
             Autodesk.Revit.DB.TextNote TNote = TextNote.InternalElement as Autodesk.Revit.DB.TextNote;
             IList<Autodesk.Revit.DB.Leader> ldrs = TNote.GetLeaders();
@@ -242,7 +240,7 @@ namespace RevitModel
             }
         }
 
-        public static Element CreateLeaderStraight(Element Textnote, Point Elbow, Point End)
+        public static Revit.Elements.Element CreateLeaderStraight(Revit.Elements.Element Textnote, Point Elbow, Point End)
         {
             XYZ elbow = Elbow.ToXyz(true);
             XYZ end = End.ToXyz(true);
@@ -265,7 +263,7 @@ namespace RevitModel
             }
         }
         
-        public static Element CreateLeaderArc(Element Textnote, Point Elbow, Point End)
+        public static Revit.Elements.Element CreateLeaderArc(Revit.Elements.Element Textnote, Point Elbow, Point End)
         {
             XYZ elbow = Elbow.ToXyz(true);
             XYZ end = End.ToXyz(true);

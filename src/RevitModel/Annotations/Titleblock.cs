@@ -4,7 +4,6 @@ using Autodesk.DesignScript.Runtime;
 using Dynamo.Graph.Nodes;
 using RevitServices.Persistence;
 using Revit.Elements;
-using Revit.Elements.InternalUtilities;
 using RevitServices.Transactions;
 
 

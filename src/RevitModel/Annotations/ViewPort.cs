@@ -23,7 +23,7 @@ namespace RevitModel
         [NodeName("BoxOutLine")]
         [NodeCategory("Query")]
         [MultiReturn(new[] { "minpoint", "maxpoint", "lines", "rectangle" })]
-        public static IDictionary BoxOutLine(Element viewport)
+        public static IDictionary BoxOutLine(Revit.Elements.Element viewport)
         {
             List<Line> lines = new List<Line>();
             List<Point> points = new List<Point>();
@@ -62,7 +62,7 @@ namespace RevitModel
         [NodeName("LabelOutline")]
         [NodeCategory("Query")]
         [MultiReturn(new[] { "minpoint", "maxpoint", "lines", "rectangle" })]
-        public static IDictionary LabelOutLine(Element viewport)
+        public static IDictionary LabelOutLine(Revit.Elements.Element viewport)
         {
             List<Line> lines = new List<Line>();
             List<Point> points = new List<Point>();
@@ -98,7 +98,7 @@ namespace RevitModel
             };
         }
 
-        public static double Scale(Element viewport)
+        public static double Scale(Revit.Elements.Element viewport)
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
             Autodesk.Revit.DB.Document doc = vport?.Document;
@@ -107,7 +107,7 @@ namespace RevitModel
             return view.Scale;
         }
         
-        public static Element View(Element viewport)
+        public static Revit.Elements.Element View(Revit.Elements.Element viewport)
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
             Autodesk.Revit.DB.Document doc = vport.Document;
@@ -116,14 +116,14 @@ namespace RevitModel
             return view.ToDSType(true);
         }
 
-        public static Point Location(Element viewport)
+        public static Point Location(Revit.Elements.Element viewport)
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
             var inbox = vport.GetBoxCenter();
             return inbox.ToPoint(true);
         }
     
-        public static Autodesk.Revit.DB.Viewport SetLocation(Element viewport, Point location)
+        public static Autodesk.Revit.DB.Viewport SetLocation(Revit.Elements.Element viewport, Point location)
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
             Autodesk.Revit.DB.Document doc = vport.Document;

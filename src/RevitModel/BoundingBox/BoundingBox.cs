@@ -41,7 +41,7 @@ namespace RevitModel
 			return corners.Select(x => x.ToPoint());
 
 		}
-		public static IEnumerable<Element> ElementInside(Autodesk.DesignScript.Geometry.BoundingBox boundingBox)
+		public static IEnumerable<Revit.Elements.Element> ElementInside(Autodesk.DesignScript.Geometry.BoundingBox boundingBox)
 		{
 			
 			var doc = DocumentManager.Instance.CurrentDBDocument;
@@ -83,9 +83,9 @@ namespace RevitModel
 			}
 		}
 
-		public static List<Element> MakeModelCurve(Autodesk.DesignScript.Geometry.BoundingBox boundingBox)
+		public static List<Revit.Elements.Element> MakeModelCurve(Autodesk.DesignScript.Geometry.BoundingBox boundingBox)
 		{
-			List<Element> a = new List<Element>();
+			List<Revit.Elements.Element> a = new List<Revit.Elements.Element>();
 			Autodesk.DesignScript.Geometry.Point min = boundingBox.MinPoint;
 			Autodesk.DesignScript.Geometry.Point max = boundingBox.MaxPoint;
 

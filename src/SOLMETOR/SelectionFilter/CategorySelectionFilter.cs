@@ -11,7 +11,7 @@ namespace RevitModel
 		{
 			category = cat;
 		}
-		public bool AllowElement(Element element)
+		public bool AllowElement(Autodesk.Revit.DB.Element element)
 		{
 							
 			return element.Category.Name == category;

@@ -12,7 +12,7 @@ namespace RevitModel
 			Autodesk.Revit.DB.Ceiling sel_ceiling = element.InternalElement as Autodesk.Revit.DB.Ceiling;
 			ElementClassFilter filter = new ElementClassFilter(typeof(CurveElement));
 			var elementid = sel_ceiling.GetDependentElements(filter);
-			List<Element> sloop = new List<Element>();
+			List<Autodesk.Revit.DB.Element> sloop = new List<Autodesk.Revit.DB.Element>();
 			foreach (var idsloop in elementid)
 			{
 				var element2 = doc.GetElement(idsloop);

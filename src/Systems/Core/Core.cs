@@ -19,7 +19,6 @@ using FamilyManager = Autodesk.Revit.DB.FamilyManager;
 using System.Linq;
 using System.Drawing;
 
-using DynamoServices;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Mechanical;
 using Stream = System.IO.Stream;

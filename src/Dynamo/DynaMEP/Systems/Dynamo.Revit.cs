@@ -1,14 +1,11 @@
 using Autodesk.Revit.Creation;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.ApplicationServices;
-using Autodesk.Revit.DB.Events;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
 using DSCore;
-using Revit.Application;
 using System.Windows;
 using Autodesk.DesignScript.Runtime;
 

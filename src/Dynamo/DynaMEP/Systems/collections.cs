@@ -7,7 +7,6 @@ using Autodesk.DesignScript.Geometry;
 using Autodesk.DesignScript.Runtime;
 using Autodesk.Revit.DB.Structure;
 using Dynamo.Graph.Nodes;
-using Autodesk.Revit.DB.Analysis;
 using Point = Autodesk.DesignScript.Geometry.Point;
 using Line = Autodesk.DesignScript.Geometry.Line;
 using Curve = Autodesk.DesignScript.Geometry.Curve;
@@ -19,13 +18,13 @@ namespace Geometry
     public static class Curves
     {
 
-        public static Line ToLine(Curve curve)
+        public static Autodesk.DesignScript.Geometry.Line ToLine(Curve curve)
         {
             Point startPt = curve.StartPoint;
             Point endPt = curve.EndPoint;
 
             // Form new line
-            Line newLine = Line.ByStartPointEndPoint(startPt, endPt);
+            Autodesk.DesignScript.Geometry.Line newLine = Autodesk.DesignScript.Geometry.Line.ByStartPointEndPoint(startPt, endPt);
             return newLine;
         }
 

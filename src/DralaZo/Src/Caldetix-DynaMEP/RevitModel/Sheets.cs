@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.DesignScript.Interfaces;
 using Autodesk.DesignScript.Runtime;
 using Autodesk.Revit.DB;
 using Dynamo.Graph.Nodes;
@@ -12,7 +11,6 @@ using Revit.Elements;
 using Revit.GeometryConversion;
 using RevitServices.Persistence;
 using RevitServices.Transactions;
-using RevitServices.Elements;
 using DynaMEP.Systems;
 using Element = Autodesk.Revit.DB.Element;
 using Point = Autodesk.DesignScript.Geometry.Point;
@@ -24,7 +22,7 @@ namespace RevitModel
         public static IEnumerable<Revit.Elements.Element> AllTitleblock([DefaultArgument("null")]Document doc)
         {
             Document m_doc = doc == null ? DocumentManager.Instance.CurrentDBDocument : doc;
-            IList<Element> elements = new FilteredElementCollector(m_doc)
+            IList<Autodesk.Revit.DB.Element> elements = new FilteredElementCollector(m_doc)
        .OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_TitleBlocks)
        .ToElements();
             return elements.Select(x => x.ToDSType(true));
@@ -34,7 +32,7 @@ namespace RevitModel
         {
             View v = viewsheet.InternalElement as View;
             Document m_doc = v.Document;
-            IList<Element> elements = new FilteredElementCollector(m_doc, v.Id).OfCategory(BuiltInCategory.OST_TitleBlocks)
+            IList<Autodesk.Revit.DB.Element> elements = new FilteredElementCollector(m_doc, v.Id).OfCategory(BuiltInCategory.OST_TitleBlocks)
                 .ToElements();
             return elements.Select(x => x.ToDSType(true));
         }
@@ -45,7 +43,7 @@ namespace RevitModel
         {
             ViewSheet v = viewsheet.InternalElement as ViewSheet;
             Document m_doc = v.Document;
-            Element titleblock = new FilteredElementCollector(m_doc, v.Id).OfCategory(BuiltInCategory.OST_TitleBlocks)
+            Autodesk.Revit.DB.Element titleblock = new FilteredElementCollector(m_doc, v.Id).OfCategory(BuiltInCategory.OST_TitleBlocks)
             .ToElements().FirstOrDefault();
             string strWidth = titleblock.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsValueString();
             double width;
@@ -62,7 +60,7 @@ namespace RevitModel
         public static IEnumerable<Revit.Elements.Element> All([DefaultArgument("null")]Document doc)
         {
             Document m_doc = doc == null ? DocumentManager.Instance.CurrentDBDocument : doc;
-            IList<Element> elements = new FilteredElementCollector(m_doc)
+            IList<Autodesk.Revit.DB.Element> elements = new FilteredElementCollector(m_doc)
        .OfCategory(BuiltInCategory.OST_Sheets)
        .ToElements();
             return elements.Select(x => x.ToDSType(true));

@@ -1,9 +1,5 @@
 using netDxf;
-using netDxf.Blocks;
 using netDxf.Entities;
-using netDxf.Tables;
-using netDxf.Header;
-using netDxf.Objects;
 using Autodesk.DesignScript.Runtime;
 using Autodesk.DesignScript.Geometry;
 using Autodesk.Revit.UI;
