@@ -118,8 +118,8 @@ namespace RevitModel
 
 
             List<Level> level = new FilteredElementCollector(_doc)
-                                                    .OfClass(typeof(Level))
-                                                    .Cast<Level>()
+                                                    .OfClass(typeof(Autodesk.Revit.DB.Level))
+                                                    .Cast<Autodesk.Revit.DB.Level>().Select(x => (Level)x.ToDSType(true))
                                                     .ToList();
             if (level == null || level.Count == 0)
             {
@@ -157,8 +157,8 @@ namespace RevitModel
         {
 
             var level = new FilteredElementCollector(document)
-                .OfClass(typeof(Level))
-                .Cast<Level>()
+                .OfClass(typeof(Autodesk.Revit.DB.Level))
+                .Cast<Autodesk.Revit.DB.Level>().Select(x => (Level)x.ToDSType(true))
                 .ToList();
 
             if (level == null || level.Count == 0)
@@ -196,8 +196,8 @@ namespace RevitModel
             }
 
             List<Level> levelList = new FilteredElementCollector(level.InternalElement.Document)
-                                                          .OfClass(typeof(Level))
-                                                          .Cast<Level>()
+                                                          .OfClass(typeof(Autodesk.Revit.DB.Level))
+                                                          .Cast<Autodesk.Revit.DB.Level>().Select(x => (Level)x.ToDSType(true))
                                                           .ToList();
             levelList.Sort((x, y) => x.Elevation.CompareTo(y.Elevation));
 

@@ -137,6 +137,7 @@ namespace RevitModel
             IFCExportOptions ifcOptions = new IFCExportOptions();
             
             
+            fileVersion = fileVersion ?? "DEFAULT";
             if(fileVersion == null || fileVersion.ToUpper() == "DEFAULT") { ifcOptions.FileVersion = IFCVersion.Default; }
             if(fileVersion.ToUpper() == "IFC2X2") { ifcOptions.FileVersion = IFCVersion.IFC2x2; }
             if(fileVersion.ToUpper() == "IFC2X3") { ifcOptions.FileVersion = IFCVersion.IFC2x3; }

@@ -189,15 +189,15 @@ namespace MEP
                 
                 if (null != type)
                 {
-                    if (HasInvalidElementIdValue(el, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM))
+                    if (HasInvalidElementIdValue(type, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM))
                     {
                         retval = "rectangular";
                     }
-                    else if (HasInvalidElementIdValue(el, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM))
+                    else if (HasInvalidElementIdValue(type, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM))
                     {
                         retval = "round";
                     }
-                    else if (HasInvalidElementIdValue(el, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM))
+                    else if (HasInvalidElementIdValue(type, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM))
                     {
                         retval = "oval";
                     }
