@@ -133,7 +133,7 @@ namespace RevitModel
                 return level.First();
             }
 
-            for (int j = 1; j < level.Count; ++j)
+            for (int j = 0; j < level.Count; ++j)
             {
                 firstVal = level[j].Elevation;
                 if (Math.Round(elevation, 3, MidpointRounding.AwayFromZero) >= Math.Round(firstVal, 3, MidpointRounding.AwayFromZero))
@@ -173,7 +173,7 @@ namespace RevitModel
                 return level.First();
             }
 
-            for (int j = 1; j < level.Count; ++j)
+            for (int j = 0; j < level.Count; ++j)
             {
                 firstVal = level[j].Elevation;
                 if (Math.Round(elevation, 3, MidpointRounding.AwayFromZero) <= Math.Round(firstVal, 3, MidpointRounding.AwayFromZero))
