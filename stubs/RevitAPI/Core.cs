@@ -138,7 +138,13 @@ namespace Autodesk.Revit.DB
         public string UniqueId { get; private set; }
         public Category Category { get; }
         public virtual string Name { get { return name; } set { name = value; } }
-        public Location Location { get; protected set; }
+        private Location location;
+
+        public Location Location
+        {
+            get { return location; }
+            protected set { location = value; if (value != null) value.Owner = this; }
+        }
         public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
         public bool Pinned { get; set; }
         public ParameterSet Parameters { get { return new ParameterSet(parameters); } }
@@ -427,20 +433,22 @@ namespace Autodesk.Revit.DB
         public void Dispose() { }
     }
 
+    // Where an element stands; moving or turning it moves or turns the element.
     public abstract class Location
     {
+        internal Element Owner { get; set; }
         internal abstract void Apply(Transform transform);
         internal abstract Location Copy();
 
         public bool Move(XYZ translation)
         {
-            Apply(Transform.CreateTranslation(translation));
+            Owner.Apply(Transform.CreateTranslation(translation));
             return true;
         }
 
         public bool Rotate(Line axis, double angle)
         {
-            Apply(Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
+            Owner.Apply(Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
             return true;
         }
     }
