@@ -48,7 +48,7 @@ namespace RevitModel
             Point point4 = GeometryPrimitiveConverter.ToPoint(new XYZ(box.Min.X, box.Max.Y, 0), true);
             Rectangle rectangle = Rectangle.ByCornerPoints(new List<Point>() { point1, point2, point3, point4 }) as Rectangle;
             var rotatedRect = (Autodesk.DesignScript.Geometry.Geometry)(rectangle.Rotate(GeometryPrimitiveConverter.ToPoint(center, true), Vector.ZAxis(), angle));
-            Rotate(txtnote, angle);
+            Rotate(txtnote, angle - 180);
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
             return rotatedRect;
