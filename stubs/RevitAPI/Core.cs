@@ -331,15 +331,20 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ParameterSet : IEnumerable<Parameter>
+    // A collection of API objects that knows its size, as Revit's sets and arrays do.
+    public class ItemSet<T> : IEnumerable<T>
     {
-        private readonly List<Parameter> parameters;
+        internal ItemSet(IEnumerable<T> items) { Items = items.ToList(); }
 
-        internal ParameterSet(IEnumerable<Parameter> parameters) { this.parameters = parameters.ToList(); }
-
-        public int Size { get { return parameters.Count; } }
-        public IEnumerator<Parameter> GetEnumerator() { return parameters.GetEnumerator(); }
+        internal List<T> Items { get; }
+        public int Size { get { return Items.Count; } }
+        public IEnumerator<T> GetEnumerator() { return Items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class ParameterSet : ItemSet<Parameter>
+    {
+        internal ParameterSet(IEnumerable<Parameter> parameters) : base(parameters) { }
     }
 
     public class FilteredElementCollector : IEnumerable<Element>

@@ -1,7 +1,6 @@
 // Stand-in for Autodesk Revit's API, geometry: points, vectors, transforms, lines, planes, boxes and
 // solids whose faces are planar polygons, computed directly with no geometry kernel.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -143,11 +142,9 @@ namespace Autodesk.Revit.DB
         public override Curve CreateTransformed(Transform transform) { return new Line(transform.OfPoint(start), transform.OfPoint(end)); }
     }
 
-    public class CurveLoop : IEnumerable<Curve>
+    public class CurveLoop : ItemSet<Curve>
     {
-        private readonly List<Curve> curves;
-
-        private CurveLoop(IEnumerable<Curve> curves) { this.curves = curves.ToList(); }
+        private CurveLoop(IEnumerable<Curve> curves) : base(curves) { }
 
         public static CurveLoop Create(IList<Curve> curves)
         {
@@ -156,9 +153,6 @@ namespace Autodesk.Revit.DB
                     throw new Exceptions.ArgumentException("The curves do not form a contiguous loop");
             return new CurveLoop(curves);
         }
-
-        public IEnumerator<Curve> GetEnumerator() { return curves.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public abstract class Surface : GeometryObject
@@ -219,14 +213,9 @@ namespace Autodesk.Revit.DB
         public bool IncludeNonVisibleObjects { get; set; }
     }
 
-    public class GeometryElement : IEnumerable<GeometryObject>
+    public class GeometryElement : ItemSet<GeometryObject>
     {
-        private readonly List<GeometryObject> objects;
-
-        internal GeometryElement(IEnumerable<GeometryObject> objects) { this.objects = objects.ToList(); }
-
-        public IEnumerator<GeometryObject> GetEnumerator() { return objects.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal GeometryElement(IEnumerable<GeometryObject> objects) : base(objects) { }
     }
 
     public class Point : GeometryObject
@@ -246,15 +235,9 @@ namespace Autodesk.Revit.DB
         public FaceArray Faces { get; }
     }
 
-    public class FaceArray : IEnumerable<Face>
+    public class FaceArray : ItemSet<Face>
     {
-        private readonly List<Face> faces;
-
-        internal FaceArray(IEnumerable<Face> faces) { this.faces = faces.ToList(); }
-
-        public int Size { get { return faces.Count; } }
-        public IEnumerator<Face> GetEnumerator() { return faces.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal FaceArray(IEnumerable<Face> faces) : base(faces) { }
     }
 
     public abstract class Face : GeometryObject
@@ -338,26 +321,14 @@ namespace Autodesk.Revit.DB
         public IList<XYZ> Tessellate() { return new List<XYZ> { start, end }; }
     }
 
-    public class EdgeArray : IEnumerable<Edge>
+    public class EdgeArray : ItemSet<Edge>
     {
-        private readonly List<Edge> edges;
-
-        internal EdgeArray(IEnumerable<Edge> edges) { this.edges = edges.ToList(); }
-
-        public int Size { get { return edges.Count; } }
-        public IEnumerator<Edge> GetEnumerator() { return edges.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal EdgeArray(IEnumerable<Edge> edges) : base(edges) { }
     }
 
-    public class EdgeArrayArray : IEnumerable<EdgeArray>
+    public class EdgeArrayArray : ItemSet<EdgeArray>
     {
-        private readonly List<EdgeArray> loops;
-
-        internal EdgeArrayArray(params EdgeArray[] loops) { this.loops = loops.ToList(); }
-
-        public int Size { get { return loops.Count; } }
-        public IEnumerator<EdgeArray> GetEnumerator() { return loops.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal EdgeArrayArray(params EdgeArray[] loops) : base(loops) { }
     }
 
     // A fan of triangles over a face's corners.

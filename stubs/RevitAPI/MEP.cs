@@ -1,7 +1,6 @@
 // Stand-in for Autodesk Revit's API, MEP: pipes, ducts, cable trays and conduits with their connectors,
 // types, systems, insulation, segments and fittings, and fabrication parts.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,17 +16,14 @@ namespace Autodesk.Revit.DB
 
     public enum Domain { DomainUndefined, DomainHvac, DomainElectrical, DomainPiping, DomainCableTrayConduit }
 
-    public class ConnectorSet : IEnumerable<Connector>
+    public class ConnectorSet : ItemSet<Connector>
     {
-        private readonly List<Connector> connectors = new List<Connector>();
+        internal ConnectorSet() : base(new Connector[0]) { }
 
-        public int Size { get { return connectors.Count; } }
         public bool IsEmpty { get { return Size == 0; } }
-        public bool Contains(Connector connector) { return connectors.Contains(connector); }
-        public bool Insert(Connector connector) { if (Contains(connector)) return false; connectors.Add(connector); return true; }
-        internal void Erase(Connector connector) { connectors.Remove(connector); }
-        public IEnumerator<Connector> GetEnumerator() { return connectors.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        public bool Contains(Connector connector) { return Items.Contains(connector); }
+        public bool Insert(Connector connector) { if (Contains(connector)) return false; Items.Add(connector); return true; }
+        internal void Erase(Connector connector) { Items.Remove(connector); }
     }
 
     public class ConnectorManager

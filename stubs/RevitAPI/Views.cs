@@ -74,14 +74,11 @@ namespace Autodesk.Revit.DB
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId) { return new View3D(document); }
     }
 
-    public class ViewSet : IEnumerable<View>
+    public class ViewSet : ItemSet<View>
     {
-        private readonly List<View> views = new List<View>();
+        public ViewSet() : base(new View[0]) { }
 
-        public int Size { get { return views.Count; } }
-        public bool Insert(View view) { views.Add(view); return true; }
-        public IEnumerator<View> GetEnumerator() { return views.GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        public bool Insert(View view) { Items.Add(view); return true; }
     }
 
     public class ViewSheet : View
