@@ -555,7 +555,7 @@ namespace Autodesk.Revit.Creation
             var plane = sketchPlane.GetPlane();
             if (new[] { 0, 1 }.Any(i => Math.Abs(plane.Normal.DotProduct(geometryCurve.GetEndPoint(i) - plane.Origin)) > 1e-9))
                 throw new Exceptions.ArgumentException("The curve is not in the plane of the sketch plane");
-            return new ModelCurve(document, geometryCurve, sketchPlane);
+            return new ModelCurve(document, geometryCurve);
         }
     }
 }

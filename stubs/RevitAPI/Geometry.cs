@@ -285,7 +285,7 @@ namespace Autodesk.Revit.DB
             var uv = ToUV(point);
             if (!IsInside(uv)) return null;
             var projected = Origin + XVector * uv.U + YVector * uv.V;
-            return new IntersectionResult(projected, uv, point.DistanceTo(projected));
+            return new IntersectionResult(projected, uv);
         }
 
         public bool IsInside(UV point)
@@ -304,11 +304,10 @@ namespace Autodesk.Revit.DB
 
     public class IntersectionResult
     {
-        internal IntersectionResult(XYZ point, UV uv, double distance) { XYZPoint = point; UVPoint = uv; Distance = distance; }
+        internal IntersectionResult(XYZ point, UV uv) { XYZPoint = point; UVPoint = uv; }
 
         public XYZ XYZPoint { get; }
         public UV UVPoint { get; }
-        public double Distance { get; }
     }
 
     public class Edge : GeometryObject

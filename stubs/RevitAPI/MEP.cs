@@ -28,13 +28,11 @@ namespace Autodesk.Revit.DB
 
     public class ConnectorManager
     {
-        internal ConnectorManager(Element owner, params Connector[] connectors)
+        internal ConnectorManager(params Connector[] connectors)
         {
-            Owner = owner;
             foreach (var connector in connectors) Connectors.Insert(connector);
         }
 
-        public Element Owner { get; }
         public ConnectorSet Connectors { get; } = new ConnectorSet();
     }
 
@@ -138,7 +136,7 @@ namespace Autodesk.Revit.DB
             Location = new LocationCurve(Line.CreateBound(start, end));
             MEPSystem = system;
             Func<int, XYZ> endPoint = i => ((LocationCurve)Location).Curve.GetEndPoint(i);
-            ConnectorManager = new ConnectorManager(this,
+            ConnectorManager = new ConnectorManager(
                 new Connector(this, 0, () => endPoint(0), () => (endPoint(0) - endPoint(1)).Normalize()),
                 new Connector(this, 1, () => endPoint(1), () => (endPoint(1) - endPoint(0)).Normalize()));
         }
@@ -147,7 +145,6 @@ namespace Autodesk.Revit.DB
         public ConnectorManager ConnectorManager { get; }
         public MEPSystem MEPSystem { get; }
         public double Diameter { get; set; }
-        public double Width { get; set; }
         public double Height { get; set; }
 
         internal abstract Domain Domain { get; }
@@ -413,13 +410,12 @@ namespace Autodesk.Revit.Creation
             var category = connector1.Domain == Domain.DomainPiping ? BuiltInCategory.OST_PipeFitting
                 : connector1.Domain == Domain.DomainHvac ? BuiltInCategory.OST_DuctFitting : BuiltInCategory.OST_CableTrayFitting;
             var fitting = new FamilyInstance(document, category, kind, connector1.Origin);
-            var ends = new[] { connector1, connector2 }.Select((c, i) =>
+            var ends = new[] { connector1, connector2 };
+            for (var i = 0; i < ends.Length; i++)
             {
-                var end = new Connector(fitting, i, () => c.Origin, () => c.CoordinateSystem.BasisZ.Negate(), c);
-                c.ConnectTo(end);
-                return end;
-            }).ToArray();
-            fitting.MEPModel = new MEPModel(new ConnectorManager(fitting, ends));
+                var end = ends[i];
+                end.ConnectTo(new Connector(fitting, i, () => end.Origin, () => end.CoordinateSystem.BasisZ.Negate(), end));
+            }
             return fitting;
         }
     }

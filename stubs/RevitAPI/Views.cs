@@ -201,7 +201,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId CategoryId { get; }
         public bool ShowHeaders { get; set; } = true;
-        public int GetFieldCount() { return Fields.Count; }
 
         // A column of a built-in parameter (its id made from the BuiltInParameter) or of a project or shared parameter.
         public ScheduleField AddField(ScheduleFieldType fieldType, ElementId parameterId)
@@ -268,9 +267,6 @@ namespace Autodesk.Revit.DB
 
     public class TextNoteOptions
     {
-        public TextNoteOptions() { }
-        public TextNoteOptions(ElementId typeId) { TypeId = typeId; }
-
         public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public HorizontalTextAlignment HorizontalAlignment { get; set; }
         public VerticalTextAlignment VerticalAlignment { get; set; }
@@ -410,8 +406,6 @@ namespace Autodesk.Revit.DB
         }
 
         public static Grid Create(Document document, Line line) { return new Grid(document, line); }
-
-        public Curve Curve { get { return ModelCurve; } }
     }
 
     public class GroupType : ElementType
@@ -436,7 +430,6 @@ namespace Autodesk.Revit.DB
 
         public GroupType GroupType { get; }
         public override string Name { get { return GroupType.Name; } set { GroupType.Name = value; } }
-        public ICollection<ElementId> GetMemberIds() { return memberIds.ToList(); }
 
         internal override void Apply(Transform transform)
         {
@@ -468,12 +461,7 @@ namespace Autodesk.Revit.DB
 
     public class ModelCurve : CurveElement
     {
-        internal ModelCurve(Document document, Curve curve, SketchPlane sketchPlane) : base(document, curve, "Model Lines")
-        {
-            SketchPlane = sketchPlane;
-        }
-
-        public SketchPlane SketchPlane { get; }
+        internal ModelCurve(Document document, Curve curve) : base(document, curve, "Model Lines") { }
     }
 
     public class Ceiling : Element
