@@ -177,8 +177,7 @@ namespace Tests
         public void CreateCutPlaneSolidRisesFromTheLevelToTheCutPlane()
         {
             var doc = NewProject();
-            var level = Level.Create(doc, 10);
-            var plan = ViewPlan.Create(doc, new ViewFamilyType(doc, "Floor Plan", ViewFamily.FloorPlan).Id, level.Id);
+            var plan = NewPlan(doc, 10);
             plan.CropBox = new BoundingBoxXYZ { Min = new XYZ(0, 0, -5), Max = new XYZ(4, 6, 20) };
 
             var solid = Geometry.Geometry.CreateCutPlaneSolid(plan.Wrap());

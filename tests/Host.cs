@@ -38,6 +38,14 @@ namespace Tests
             return Pipe.Create(document, system.Id, type.Id, ElementId.InvalidElementId, start, end);
         }
 
+        // A plan of a new level at the elevation, showing 100 by 50 feet.
+        public static ViewPlan NewPlan(Document document, double elevation = 0)
+        {
+            var plan = ViewPlan.Create(document, new ViewFamilyType(document, "Floor Plan", ViewFamily.FloorPlan).Id, Autodesk.Revit.DB.Level.Create(document, elevation).Id);
+            plan.CropBox = new BoundingBoxXYZ { Min = new XYZ(0, 0, 0), Max = new XYZ(100, 50, 0) };
+            return plan;
+        }
+
         // A 2 x 2 box, 3 high, from the origin: faces bottom, top, then the sides from the one at y = 0.
         public static Solid Box()
         {

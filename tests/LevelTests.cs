@@ -13,9 +13,9 @@ namespace Tests
         public void LevelNodesListLevelsTheirViewsAndCurves()
         {
             var doc = NewProject();
-            var ground = Level.Create(doc, 0);
+            var plan = NewPlan(doc);
+            var ground = plan.GenLevel;
             var roof = Level.Create(doc, 10.4);
-            var plan = ViewPlan.Create(doc, new ViewFamilyType(doc, "Floor Plan", ViewFamily.FloorPlan).Id, ground.Id);
             ground.SetCurveInView(DatumExtentType.ViewSpecific, plan, Line.CreateBound(new XYZ(0, 0, 0), new XYZ(30, 0, 0)));
 
             var all = RevitModel.Levels.GetAllLevel(null);
@@ -45,7 +45,7 @@ namespace Tests
         public void GridNodesSwitchExtentsAndGiveCurves()
         {
             var doc = NewProject();
-            var plan = ViewPlan.Create(doc, new ViewFamilyType(doc, "Floor Plan", ViewFamily.FloorPlan).Id, Level.Create(doc, 0).Id);
+            var plan = NewPlan(doc);
             var grid = Grid.Create(doc, Line.CreateBound(new XYZ(0, 0, 0), new XYZ(0, 20, 0)));
             var grids = new List<Revit.Elements.Element> { grid.Wrap() };
             var view = (Revit.Elements.Views.View)plan.Wrap();
@@ -66,7 +66,7 @@ namespace Tests
         public void GridBubbleShowsAndHidesTheEndsByCode(string code, string respond, bool end0, bool end1)
         {
             var doc = NewProject();
-            var plan = ViewPlan.Create(doc, new ViewFamilyType(doc, "Floor Plan", ViewFamily.FloorPlan).Id, Level.Create(doc, 0).Id);
+            var plan = NewPlan(doc);
             var grid = Grid.Create(doc, Line.CreateBound(new XYZ(0, 0, 0), new XYZ(0, 20, 0)));
             grid.ShowBubbleInView(DatumEnds.End0, plan);
             grid.ShowBubbleInView(DatumEnds.End1, plan);

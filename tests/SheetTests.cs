@@ -21,13 +21,6 @@ namespace Tests
             return ViewSheet.Create(doc, symbol.Id);
         }
 
-        private static ViewPlan NewPlan(Document doc, double elevation = 0)
-        {
-            var plan = ViewPlan.Create(doc, new ViewFamilyType(doc, "Floor Plan", ViewFamily.FloorPlan).Id, Level.Create(doc, elevation).Id);
-            plan.CropBox = new BoundingBoxXYZ { Min = new XYZ(0, 0, 0), Max = new XYZ(100, 50, 0) };
-            return plan;
-        }
-
         [Fact]
         public void SheetAndTitleBlockNodesListSizeAndCreateSheets()
         {

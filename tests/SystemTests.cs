@@ -18,7 +18,7 @@ namespace Tests
         {
             var doc = NewProject();
             var folder = NewFolder();
-            var plan = ViewPlan.Create(doc, new ViewFamilyType(doc, "Floor Plan", ViewFamily.FloorPlan).Id, Level.Create(doc, 0).Id);
+            var plan = NewPlan(doc);
             var threeD = new ViewFamilyType(doc, "3D View", ViewFamily.ThreeDimensional);
             var view = View3D.CreateIsometric(doc, threeD.Id);
             var none = PhaseFilter.Create(doc, "None");
