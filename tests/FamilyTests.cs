@@ -93,6 +93,7 @@ namespace Tests
             var valve = PlaceValve(family);
             var file = SharedParameterFile();
 
+            Assert.False(RevitModel.Parameter.LoadSharedParameterFromFile(null, file + ".missing"));
             Assert.True(RevitModel.Parameter.LoadSharedParameterFromFile(null, file));
             Assert.Equal(file, doc.Application.SharedParametersFilename);
             Assert.True(RevitModel.Parameter.CreateBySharedParameter(null, "Flow Note", true, new[] { "OST_PipeCurves" }));

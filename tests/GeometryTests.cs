@@ -94,6 +94,7 @@ namespace Tests
             var top = Box().Face(1);
             Assert.True(Geometry.Curves.IsParallel(top, L(P(0, 0, 3), P(1, 0, 3))));
             Assert.False(Geometry.Curves.IsParallel(top, L(P(0, 0, 0), P(0, 0, 1))));
+            Assert.False(Geometry.Curves.IsParallel(top, L(P(0, 0, 1), P(0, 0, 0))));
             Assert.True(Geometry.Curves.PointOnCurve(P(2, 1), alongX));
             Assert.False(Geometry.Curves.PointOnCurve(P(2, 2), alongX));
             Assert.True(Geometry.Curves.PointOnPlane(P(5, 5, 1), DS.Plane.ByOriginNormal(P(0, 0, 1), V(0, 0, 1))));

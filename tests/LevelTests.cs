@@ -38,7 +38,8 @@ namespace Tests
             Assert.Equal(new[] { 1, 1, 0, 2 }, new[] { 10.0, 15, -5, 25 }.Select(e => index(RevitModel.Levels.LowLevel(doc, e))));
             Assert.Equal(new[] { 1, 2, 0, 2 }, new[] { 10.0, 15, -5, 25 }.Select(e => index(RevitModel.Levels.HighLevel(doc, e))));
             Assert.Equal(1, index(RevitModel.Levels.LowLevel((Revit.Elements.Level)levels[2].Wrap())));
-            Assert.Equal(0, index(RevitModel.Levels.LowLevel((Revit.Elements.Level)levels[0].Wrap())));
+            Assert.Equal(0, index(RevitModel.Levels.LowLevel((Revit.Elements.Level)levels[1].Wrap())));
+            Assert.Null(RevitModel.Levels.LowLevel((Revit.Elements.Level)levels[0].Wrap()));
         }
 
         [Fact]
@@ -79,16 +80,17 @@ namespace Tests
         public void GroupNodesGroupElementsAndTurnTheGroup()
         {
             var doc = NewProject();
-            var pipes = new[] { NewPipe(doc, new XYZ(0, 0, 0), new XYZ(10, 0, 0)), NewPipe(doc, new XYZ(0, 2, 0), new XYZ(10, 2, 0)) };
+            var pipes = new[] { NewPipe(doc, new XYZ(30, 0, 0), new XYZ(40, 0, 0)), NewPipe(doc, new XYZ(30, 10, 0), new XYZ(40, 10, 0)) };
 
             var group = RevitModel.Group.Create("Risers", pipes.Select(p => p.Wrap()).ToList());
 
             Assert.Equal("Risers", group.Name);
             var location = (LocationPoint)group.InternalElement.Location;
-            Near(5, 1, 0, location.Point);
+            Near(35, 5, 0, location.Point);
             Assert.Same(group, RevitModel.Group.Rotate(group, DS.Vector.ByCoordinates(0, 0, 1), 90));
-            Near(-1, 5, 0, location.Point);
-            Near(0, 10, 0, ((LocationCurve)pipes[0].Location).Curve.GetEndPoint(1));
+            Near(35, 5, 0, location.Point);
+            Near(40, 0, 0, ((LocationCurve)pipes[0].Location).Curve.GetEndPoint(0));
+            Near(40, 10, 0, ((LocationCurve)pipes[0].Location).Curve.GetEndPoint(1));
         }
     }
 }

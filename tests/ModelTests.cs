@@ -137,14 +137,16 @@ namespace Tests
         public void PointCloudNodesReadScansAndTransforms()
         {
             var doc = NewProject();
-            var cloud = new PointCloudInstance(doc, "Plant room", Transform.CreateTranslation(new XYZ(5, 0, 0)), new Dictionary<string, XYZ> { { "Scan 1", new XYZ(1, 2, 3) } });
+            var cloud = new PointCloudInstance(doc, "Plant room", Transform.CreateTranslation(new XYZ(5, 0, 0)), new Dictionary<string, XYZ> { { "B-01", new XYZ(1, 2, 3) }, { "B-02", new XYZ(4, 5, 6) } });
             var clouds = new List<Revit.Elements.Element> { cloud.Wrap() };
 
             var all = PointCloud.PointCloud.GetAllPointCloud();
             Assert.Equal(cloud.Id.IntegerValue, ((List<Revit.Elements.Element>)all["PointCloudInstance"]).Single().Id);
             Assert.Equal(new[] { "Plant room" }, (List<string>)all["NamePointCloud"]);
             Assert.Same(cloud, ((List<PointCloudInstance>)PointCloud.PointCloud.GetAll()["PointClouds"]).Single());
-            Near(1, 2, 3, ((List<XYZ>)PointCloud.PointCloud.GetScanPC(clouds)["ScanOrigin"]).Single());
+            var scans = PointCloud.PointCloud.GetScanPC(clouds);
+            Assert.Equal(new[] { "B-01, B-02" }, (IList<string>)scans["GetScans"]);
+            Near(1, 2, 3, ((List<XYZ>)scans["ScanOrigin"]).Single());
             Near(5, 0, 0, PointCloud.PointCloud.Origin(clouds).Single());
             Assert.Equal(1, PointCloud.PointCloud.Determinant(clouds).Single(), 9);
             Assert.False(PointCloud.PointCloud.Isidentity(clouds).Single());

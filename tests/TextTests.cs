@@ -42,8 +42,7 @@ namespace Tests
             Assert.True(List.Number.IsEqual(1, 1.000001));
             Assert.False(List.Number.IsEqual(1, 1.1));
             Assert.Empty((List<string>)List.List.RemoveNulls(null));
-            var items = new List<object> { "a" };
-            Assert.Same(items, List.List.RemoveNulls(items));
+            Assert.Equal(new List<object> { "Pipe", 3 }, List.List.RemoveNulls(new List<object> { "Pipe", null, 3 }));
         }
 
         [Fact]

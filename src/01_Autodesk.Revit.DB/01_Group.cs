@@ -35,6 +35,7 @@ namespace RevitModel
             {
                 Rdb.Element ele = Group.InternalElement;
                 Rdb.LocationPoint lp = ele.Location as Rdb.LocationPoint;
+                Rdb.XYZ point = lp?.Point;
 
                 TransactionManager.Instance.EnsureInTransaction(Doc);
                 Rdb.Line Axis = Rdb.Line.CreateBound(
@@ -46,7 +47,7 @@ namespace RevitModel
                 
                 Rdb.LocationPoint lp2 = ele.Location as Rdb.LocationPoint;
                     if(lp != null)
-                lp2.Move(-(lp2.Point -  lp.Point));
+                lp2.Move(-(lp2.Point -  point));
 
                 TransactionManager.Instance.ForceCloseTransaction();
 

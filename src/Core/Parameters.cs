@@ -111,7 +111,7 @@ namespace RevitModel
             Application app = uiapp.Application;
 
             if (!File.Exists(filePath))
-                return true;
+                return false;
             app.SharedParametersFilename = filePath;
             try
             {

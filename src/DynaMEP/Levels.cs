@@ -201,7 +201,7 @@ namespace RevitModel
                                                           .ToList();
             levelList.Sort((x, y) => x.Elevation.CompareTo(y.Elevation));
 
-            if (level.Elevation < levelList.First().Elevation)
+            if (level.Elevation <= levelList.First().Elevation)
             {
                 return null;
             }

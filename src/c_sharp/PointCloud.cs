@@ -79,7 +79,7 @@ namespace PointCloud
             {
                 Autodesk.Revit.DB.PointCloudInstance pointCloudInstance = (Autodesk.Revit.DB.PointCloudInstance)dynamoElement.InternalElement;
                 IList<string> scan = pointCloudInstance.GetScans();
-                guidscans.Add(scan.ToString());
+                guidscans.Add(string.Join(", ", scan));
                 XYZ origin = pointCloudInstance.GetScanOrigin(scan[0]);
                 guidsorigin.Add(origin);
             }

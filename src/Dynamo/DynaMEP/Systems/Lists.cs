@@ -270,7 +270,7 @@ namespace List
                 List<string> NoNull = new List<string>();
                 return NoNull;
             }
-            return obj;
+            return obj.Where(x => x != null).ToList();
 
         }
 

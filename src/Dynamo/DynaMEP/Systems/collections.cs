@@ -57,7 +57,7 @@ namespace Geometry
             var Crossmatrix = Geometry.CrossMatrix(Xvector, Yvector);
 
             double a = Geometry.DotMatrix(Crossmatrix, CDir);
-            if (a < 0.00001)
+            if (Math.Abs(a) < 0.00001)
             {
 
                 return true;
