@@ -79,9 +79,9 @@ namespace Tests
                 return MEP.Ducts.Shape(NewDuct(doc, type).Wrap());
             };
 
-            Assert.Equal("rectangular", shapeOf("Rectangular", new[] { BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM }));
+            Assert.Equal("rectangular", shapeOf("Rectangular", new[] { BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECTOVAL_PARAM, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM }));
             Assert.Equal("round", shapeOf("Round", new[] { BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM }));
-            Assert.Equal("oval", shapeOf("Oval", new[] { BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM }));
+            Assert.Equal("oval", shapeOf("Oval", new[] { BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECTOVAL_PARAM }));
             Assert.Equal("unknown", MEP.Ducts.Shape(NewPipe(doc, XYZ.Zero, XYZ.BasisX).Wrap()));
         }
 
@@ -107,12 +107,14 @@ namespace Tests
             var pipe = NewPipe(doc, XYZ.Zero, new XYZ(10, 0, 0));
             var next = NewPipe(doc, new XYZ(10, 0, 0), new XYZ(20, 0, 0));
             var last = NewPipe(doc, new XYZ(20, 0, 0), new XYZ(30, 0, 0));
+            next.Diameter = 2.0 / 12;
+            last.Diameter = 1.0 / 12;
 
             var union = MEP.Fitting.CreateUnionByConector(null, End(pipe, 1), End(next, 0));
             Assert.Equal("Union", union.Name);
             Assert.Equal(union.Id, End(pipe, 1).AllRefs.Single().Owner.Id.IntegerValue);
             Assert.Equal(new[] { "Executed" }, MEP.Fitting.CreateTransition(null, End(next, 1), End(last, 0)));
-            Assert.True(End(last, 0).IsConnected);
+            Assert.Equal("Transition", End(last, 0).AllRefs.Single().Owner.Name);
         }
 
         [Fact]

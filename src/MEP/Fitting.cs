@@ -79,7 +79,7 @@ namespace MEP
 
             try 
             {
-                Transaction tx = new Transaction(Doc);
+                Transaction tx = new Transaction(Doc, "Create Transition");
                 tx.Start();
 
                 Autodesk.Revit.DB.FamilyInstance transition = Doc.Create.NewTransitionFitting(connectors1, connectors2);

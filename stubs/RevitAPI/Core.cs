@@ -427,12 +427,18 @@ namespace Autodesk.Revit.DB
     public class Transaction : IDisposable
     {
         private TransactionStatus status = TransactionStatus.Uninitialized;
+        private string name;
 
         public Transaction(Document document) { }
-        public Transaction(Document document, string name) { }
+        public Transaction(Document document, string name) { this.name = name; }
 
-        public TransactionStatus Start() { return status = TransactionStatus.Started; }
-        public TransactionStatus Start(string name) { return Start(); }
+        // Refuses, as Revit does, a transaction that has no name yet.
+        public TransactionStatus Start()
+        {
+            if (string.IsNullOrEmpty(name)) throw new InvalidOperationException("The transaction has no name");
+            return status = TransactionStatus.Started;
+        }
+        public TransactionStatus Start(string name) { this.name = name; return Start(); }
         public TransactionStatus Commit() { return status = TransactionStatus.Committed; }
         public bool HasStarted() { return status == TransactionStatus.Started; }
         public void Dispose() { }
@@ -526,7 +532,7 @@ namespace Autodesk.Revit.DB
         INVALID = -1,
         ALL_MODEL_INSTANCE_COMMENTS = -1000001, ALL_MODEL_MARK, SHEET_WIDTH, SHEET_HEIGHT, VIEW_PHASE_FILTER,
         ROOF_SLOPE, FAMILY_SHARED, OMNICLASS_CODE, OMNICLASS_DESCRIPTION, FAMILY_CONTENT_PART_TYPE,
-        RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM, RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM,
+        RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM, RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECTOVAL_PARAM,
         RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM
     }
 

@@ -293,7 +293,7 @@ namespace Autodesk.Revit.DB.Mechanical
         {
             Shape = shape;
             foreach (var parameter in new[] { BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_OVALROUND_PARAM,
-                BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM })
+                BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECTOVAL_PARAM, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_PARAM })
                 new Parameter(this, parameter, StorageType.ElementId).Set(ElementId.InvalidElementId);
         }
 
@@ -343,7 +343,7 @@ namespace Autodesk.Revit.DB.Mechanical
     public static class MechanicalUtils
     {
         // Refuses, as Revit does, anything but a duct and an air terminal.
-        public static bool ConnectAirTerminalOnDuct(Document document, ElementId ductId, ElementId airTerminalId)
+        public static bool ConnectAirTerminalOnDuct(Document document, ElementId airTerminalId, ElementId ductId)
         {
             if (!(document.GetElement(ductId) is Duct)) throw new Exceptions.ArgumentException("The element is not a duct");
             if (document.GetElement(airTerminalId)?.Category?.Id != new ElementId(BuiltInCategory.OST_DuctTerminal))

@@ -165,7 +165,7 @@ namespace MEP
                 var d = Duct.InternalElement;
                 var doc = d.Document;
                 var air = Airterminal.InternalElement;
-                MechanicalUtils.ConnectAirTerminalOnDuct(doc , d.Id , air.Id);
+                MechanicalUtils.ConnectAirTerminalOnDuct(doc , air.Id , d.Id);
                 return "Done";
             }
             catch(Exception e)
@@ -193,7 +193,7 @@ namespace MEP
                     {
                         retval = "rectangular";
                     }
-                    else if (HasInvalidElementIdValue(type, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECT_PARAM))
+                    else if (HasInvalidElementIdValue(type, BuiltInParameter.RBS_CURVETYPE_MULTISHAPE_TRANSITION_RECTOVAL_PARAM))
                     {
                         retval = "round";
                     }
