@@ -24,10 +24,12 @@ namespace Tests
             Assert.False(List.String.IsAlphabetic("ab1"));
             Assert.True(List.String.IsPunctuation("!"));
             Assert.False(List.String.IsPunctuation("a"));
+            Assert.False(List.String.IsPunctuation("ab1"));
+            Assert.False(List.String.IsPunctuation("a b"));
             Assert.True(List.String.IsAlphanumeric("ab12"));
             Assert.False(List.String.IsAlphanumeric("a-b"));
             Assert.True(List.String.ContainsNumber("DN50"));
-            Assert.Equal(new[] { "5020" }, List.String.NumberInString("DN50 x 20"));
+            Assert.Equal(new[] { "50", "20" }, List.String.NumberInString("DN50 x 20"));
             Assert.Equal(new[] { "50", "20" }, List.String.NumberInStrings("DN50 x 20"));
             Assert.Equal(new[] { "a", "b", "c" }, List.String.SplitOnWhitespace("  a  b\tc "));
             Assert.Equal("ab", List.String.RemoveInvalidChars("a/b"));

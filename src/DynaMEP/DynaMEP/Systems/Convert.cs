@@ -78,7 +78,7 @@ namespace DynaMEP.Systems
             Document document = RevitModel.Documents.Current();
             ElementId elementId = new ElementId(item.Id);
             ParameterElement parameterElement = document.GetElement(elementId) as ParameterElement;
-            return parameterElement.Parameters.GetEnumerator().Current as Autodesk.Revit.DB.Parameter;
+            return parameterElement.Parameters.Cast<Autodesk.Revit.DB.Parameter>().FirstOrDefault();
         }
 
         internal static DSCore.Color ToDynamoType(this Autodesk.Revit.DB.Color color)

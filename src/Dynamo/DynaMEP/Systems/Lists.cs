@@ -130,7 +130,7 @@ namespace List
         public static bool IsPunctuation(string c)
         {
 
-            return !IsNumber(c) && !IsAlphabetic(c);
+            return c.Length > 0 && c.All(char.IsPunctuation);
         }
 
         public static bool IsAlphanumeric(Object c)
@@ -157,20 +157,19 @@ namespace List
 
             for (int i = 0; i < str.Length; ++i)
             {
-                if (Char.IsDigit(str[i]))
-                    Numbers += str[i];
+                Numbers += Char.IsDigit(str[i]) ? str[i] : ' ';
             }
-            if (Numbers.Length > 0)
+            foreach (string Digits in Numbers.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int intG;
-                if (int.TryParse(Numbers, out intG))
+                if (int.TryParse(Digits, out intG))
                 {
                     Number.Add(intG);
                 }
                 else
                 {
                     double Internal;
-                    if (double.TryParse(Numbers, out Internal))
+                    if (double.TryParse(Digits, out Internal))
                     {
                         Number.Add(Internal);
                     }
