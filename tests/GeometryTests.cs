@@ -13,6 +13,7 @@ namespace Tests
         private static DS.Point P(double x, double y, double z = 0) { return DS.Point.ByCoordinates(x, y, z); }
         private static DS.Vector V(double x, double y, double z) { return DS.Vector.ByCoordinates(x, y, z); }
         private static DS.Line L(DS.Point a, DS.Point b) { return DS.Line.ByStartPointEndPoint(a, b); }
+        private class CylindricalFace : Face { }
 
         [Fact]
         public void VectorNodesComputeWithVectors()
@@ -30,6 +31,7 @@ namespace Tests
             Near(3, 2, 0, Geometry.Vector.Divide(v, V(1, 2, 4)));
             Near(0.6, 0.8, 0, Geometry.Vector.Normalized(v));
             Assert.Equal(90, Geometry.Vector.AngleTo(v, w), 9);
+            Assert.Equal(0, Geometry.Vector.AngleTo(V(0.1, 0.1, 0.3), V(0.1 * 0.3, 0.1 * 0.3, 0.3 * 0.3)));
             Assert.True(Geometry.Vector.IsAlmostEqualTo(v, V(3, 4, 0.000001)));
             Assert.False(Geometry.Vector.IsZero(v));
             Assert.True(Geometry.Vector.Equals(v, V(3, 4, 0)));
@@ -57,6 +59,8 @@ namespace Tests
             Near(2, 8, 15, Geometry.Points.MultiplyPoint(P(1, 4, 5), P(2, 2, 3)));
             Near(2, 8, 10, Geometry.Points.Multiply(P(1, 4, 5), 2));
             Near(0.5, 2, 2, Geometry.Points.DivPoint(P(1, 4, 6), P(2, 2, 3)));
+            Assert.True(Geometry.Points.IsPointOnLine(new XYZ(1, 1, 2), new XYZ(1, 1, 0), new XYZ(1, 1, 5)));
+            Assert.False(Geometry.Points.IsPointOnLine(new XYZ(1, 1, 6), new XYZ(1, 1, 0), new XYZ(1, 1, 5)));
             var lines = Geometry.Points.Toline(new[] { P(0, 0), P(1, 0), P(1, 1) });
             Near(1, 0, 0, lines[0].EndPoint);
             Near(1, 1, 0, lines[1].EndPoint);
@@ -104,7 +108,7 @@ namespace Tests
             Assert.Equal(new[] { 0.0, 1, 1 }, sorted.Select(c => c.StartPoint.X));
             Assert.Equal(new[] { 0.0, 0, 1 }, sorted.Select(c => c.StartPoint.Y));
 
-            Near(0, 0, -1, Geometry.Geometry.CrossMatrix(P(1, 0, 0), P(0, 1, 0)));
+            Near(0, 0, 1, Geometry.Geometry.CrossMatrix(P(1, 0, 0), P(0, 1, 0)));
             Assert.Equal(11, Geometry.Geometry.DotMatrix(P(1, 2, 3), P(3, 1, 2)));
             var plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, 1));
             Assert.Equal(4, Geometry.Geometry.SignedDistanceTo(plane, new XYZ(7, 8, 5)));
@@ -117,6 +121,7 @@ namespace Tests
         {
             Assert.False(Geometry.Line.IsRectangular(new[] { L(P(0, 0), P(2, 0)), L(P(2, 0), P(2, 1)), L(P(2, 1), P(0, 1)) }));
             Assert.False(Geometry.Line.IsRectangular(new[] { L(P(0, 0), P(2, 0)), L(P(2, 0), P(3, 1)), L(P(3, 1), P(0, 1)), L(P(0, 1), P(0, 0)) }));
+            Assert.False(Geometry.Line.IsRectangular(new[] { L(P(0, 0), P(2, 0)), L(P(0, 0), P(0, 1)), L(P(1, 0), P(1, 1)), L(P(2, 0), P(2, 1)) }));
             Assert.Throws<InvalidOperationException>(() => Geometry.Curves.SortCurves(new List<DS.Curve> { L(P(0, 0), P(1, 0)), L(P(5, 5), P(6, 5)) }).ToList());
             Assert.Null(Geometry.Curves.Intersection(L(P(0, 0), P(1, 0)), L(P(0, 1), P(1, 1))));
         }
@@ -134,6 +139,9 @@ namespace Tests
             Assert.All(Geometry.Surface.Vertices(top), p => Assert.Equal(3, p.Z));
             Assert.All(Geometry.Surface.Vertices(Geometry.Surface.Bottom(solid).Single()), p => Assert.Equal(0, p.Z));
             Assert.Equal(4, Geometry.Surface.Vertical(solid).Count);
+            var leaning = DS.Solid.ByJoinedSurfaces(new[] { DS.Surface.ByPerimeterPoints(new[] { P(0, 0, 0), P(0, 0.05, 1), P(1, 0.05, 1), P(1, 0, 0) }) });
+            Assert.Empty(Geometry.Surface.Bottom(leaning));
+            Assert.Single(Geometry.Surface.Vertical(leaning));
             Assert.Same(box.Face(1), Geometry.Surface.ToFaces(top));
             Assert.Null(Geometry.Surface.ToFaces(DS.Surface.ByPerimeterPoints(new[] { P(0, 0), P(1, 0), P(1, 1) })));
         }
@@ -148,6 +156,7 @@ namespace Tests
             top.MaterialElementId = steel.Id;
 
             Assert.Equal(6, Geometry.Face.PlanarFaces(box.Faces.ToList()).Count);
+            Assert.Equal(new[] { top }, Geometry.Face.PlanarFaces(new List<Face> { new CylindricalFace(), top }));
             Near(0, 0, 3, Geometry.Face.Origin(top));
             Assert.Equal(4, Geometry.Face.Area(top));
             Near(0, 0, 1, Geometry.Face.Normal(top));
@@ -158,7 +167,7 @@ namespace Tests
             Near(2, 0, 3, edges[0].EndPoint);
             Assert.Equal(4, Geometry.Face.Vertex(top).Count);
             Assert.Same(top, Geometry.Face.DistanceMinToPoint(new List<PlanarFace> { box.Face(0), top }, new XYZ(1, 1, 2.5)));
-            Near(4 / 3.0, 2 / 3.0, 3, Geometry.Face.MidPoint(top));
+            Near(1, 1, 3, Geometry.Face.MidPoint(top));
             var transform = Geometry.Face.CreateTransformFromPlanarFace(top);
             Near(0, 0, 3, transform.Origin);
             Near(0, 1, 0, transform.BasisY);
@@ -172,6 +181,7 @@ namespace Tests
             Assert.False(Geometry.Face.IsHorizontal(box.Face(2)));
             Assert.True(Geometry.Face.IsHorizontal(box.Face(0)));
             Assert.False(Geometry.Face.IsVertical(box.Face(0)));
+            Assert.True(Geometry.Face.IsVertical(Box(new XYZ(0, 0, 0), new XYZ(2, 1, 0), new XYZ(1, 3, 0), new XYZ(-1, 2, 0)).Face(2)));
         }
 
         [Fact]

@@ -46,10 +46,10 @@ namespace Tests
             return plan;
         }
 
-        // A 2 x 2 box, 3 high, from the origin: faces bottom, top, then the sides from the one at y = 0.
-        public static Solid Box()
+        // A 2 x 2 box, 3 high, from the origin, or one on the four corners: faces bottom, top, then the sides from the first corner.
+        public static Solid Box(params XYZ[] corners)
         {
-            var corners = new[] { new XYZ(0, 0, 0), new XYZ(2, 0, 0), new XYZ(2, 2, 0), new XYZ(0, 2, 0) };
+            if (corners.Length == 0) corners = new[] { new XYZ(0, 0, 0), new XYZ(2, 0, 0), new XYZ(2, 2, 0), new XYZ(0, 2, 0) };
             var loop = CurveLoop.Create(Enumerable.Range(0, 4).Select(i => (Curve)Line.CreateBound(corners[i], corners[(i + 1) % 4])).ToList());
             return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, 3);
         }

@@ -16,7 +16,8 @@ namespace Geometry
                 foreach (var face in faces)
                 {
                     var planarFace = face as PlanarFace;
-                    planarFaces.Add(planarFace);
+                    if (planarFace != null)
+                        planarFaces.Add(planarFace);
                 }
 
                 return planarFaces;
@@ -41,7 +42,7 @@ namespace Geometry
             {
                 var vertices = Vertex(planarFace);
 
-                //Check for vertical (zero vector in x or y normal direction)
+                //Check for vertical (constant x or y, or zero vector in z normal direction)
                 var d1 = vertices[0].X;
                 var d2 = vertices[1].X;
                 var d3 = vertices[2].X;
@@ -60,7 +61,7 @@ namespace Geometry
                 z = z && IsEqual(d3, d4);
                 z = z && IsEqual(d4, d1);
 
-                return (x || z);
+                return (x || z || IsEqual(planarFace.FaceNormal.Z, 0));
             }
             catch (Exception)
             {
@@ -322,18 +323,17 @@ namespace Geometry
         public static Autodesk.DesignScript.Geometry.Point MidPoint(Autodesk.Revit.DB.PlanarFace planarFace)
         {
             XYZ xyz = new XYZ(0, 0, 0);
+            double area = 0;
             var m = planarFace.Triangulate();
             for (int i = 0; i < m.NumTriangles; i++)
             {
                 var t = m.get_Triangle(i);
-                xyz += t.get_Vertex(0);
-                xyz += t.get_Vertex(1);
-                xyz += t.get_Vertex(2);
-                xyz *= 0.3333333333333333;
-                break;
+                var a = (t.get_Vertex(1) - t.get_Vertex(0)).CrossProduct(t.get_Vertex(2) - t.get_Vertex(0)).GetLength();
+                xyz += (t.get_Vertex(0) + t.get_Vertex(1) + t.get_Vertex(2)) * (a * 0.3333333333333333);
+                area += a;
             }
 
-            return xyz.ToPoint();
+            return (xyz / area).ToPoint();
         }
 
         /// <summary>

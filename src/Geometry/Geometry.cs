@@ -31,9 +31,9 @@ namespace Geometry
             double v5 = vector2.Y;
             double v6 = vector2.Z;
 
-            var x = v3 * v5 - v2 * v6;
-            var y = -v3 * v4 + v1 * v6;
-            var z = v2 * v4 - v1 * v5;
+            var x = v2 * v6 - v3 * v5;
+            var y = v3 * v4 - v1 * v6;
+            var z = v1 * v5 - v2 * v4;
 
             var vector3 = new XYZ(x, y, z);
             return vector3.ToPoint();

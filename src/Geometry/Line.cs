@@ -55,7 +55,7 @@ namespace Geometry
             }
 
             //Check for perpendicular
-            Autodesk.DesignScript.Geometry.Line[] othersForPerpen = new Autodesk.DesignScript.Geometry.Line[2];
+            Autodesk.DesignScript.Geometry.Line[] othersForPerpen = new Autodesk.DesignScript.Geometry.Line[3];
             Autodesk.DesignScript.Geometry.Line otherfor45 = null;
             var idx = 0;
             for (var j = 1; j < 4; j++)

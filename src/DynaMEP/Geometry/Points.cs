@@ -288,11 +288,18 @@ namespace Geometry
                 if (a.X > p.X && p.X > b.X)
                     return true;
             }
-            else
+            else if (a.Y != b.Y)
             {
                 if (a.Y < p.Y && p.Y < b.Y)
                     return true;
                 if (a.Y > p.Y && p.Y > b.Y)
+                    return true;
+            }
+            else
+            {
+                if (a.Z < p.Z && p.Z < b.Z)
+                    return true;
+                if (a.Z > p.Z && p.Z > b.Z)
                     return true;
             }
             return false;

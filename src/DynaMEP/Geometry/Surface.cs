@@ -49,7 +49,7 @@ namespace Geometry
             {
                 var surface = ex as Autodesk.DesignScript.Geometry.Surface;
                 var z = surface.NormalAtParameter(0.5, 0.5).Z;
-                if (z < 0)
+                if (z < -0.1)
                 {
                     surfaces.Add(surface);
                 }

@@ -181,7 +181,7 @@ namespace Geometry
         /// <search>AngleTo</search>
         public static double AngleTo(ProtoGeometry.Vector vector, ProtoGeometry.Vector other)
         {
-            double radian = Math.Acos(Dot(vector, other) / (Length(vector) * other.Length));
+            double radian = Math.Acos(Math.Max(-1, Math.Min(1, Dot(vector, other) / (Length(vector) * other.Length))));
             return radian * 180 / Math.PI;
         }
 
