@@ -35,11 +35,14 @@ namespace Tests
 
             Assert.Equal(new[] { "Copper" }, (List<string>)MEP.Pipes.AllPipeTypes(null)["nameTypes"]);
             Assert.Equal("Executed", MEP.Pipes.AddInsulation(null, new List<Revit.Elements.Element> { pipe.Wrap() }, foam.Wrap(), 25)["Result"]);
+            var rubber = new PipeInsulationType(doc, "Rubber");
             var insulation = (PipeInsulation)MEP.Pipes.GetInsulation(pipe.Wrap()).InternalElement;
             Assert.Equal(25 * 0.00328084, insulation.Thickness, 9);
             Assert.Null(MEP.Pipes.GetInsulation(next.Wrap()));
             Assert.Equal(new[] { "Foam" }, (List<string>)MEP.Pipes.AllInsulation(null)["name"]);
-            Assert.Equal(foam.Id.IntegerValue, ((List<Revit.Elements.Element>)MEP.Pipes.AllInsulationType(null)["insulationType"]).Single().Id);
+            Assert.Equal(new[] { foam.Id.IntegerValue, rubber.Id.IntegerValue }, ((List<Revit.Elements.Element>)MEP.Pipes.AllInsulationType(null)["insulationType"]).Select(t => t.Id));
+            MEP.Pipes.AddInsulation(null, new List<Revit.Elements.Element> { next.Wrap() }, foam.Wrap(), 25);
+            Assert.Equal(new[] { "Foam", "Rubber" }, (List<string>)MEP.Pipes.AllInsulationType(null)["name"]);
             var sizes = MEP.Pipes.SegmentSizes(null);
             Assert.Equal(new[] { 0.5, 0.45, 0.55 }, new[] { "NominalDiameter", "InnerDiameter", "OuterDiameter" }.Select(k => ((List<double>)sizes[k]).Single()));
             Assert.Equal(new[] { "Cold Water" }, (List<string>)MEP.Pipes.AllSystemtype(null)["name"]);
@@ -63,6 +66,7 @@ namespace Tests
             Assert.Equal(new[] { "Wrap" }, (List<string>)MEP.Ducts.AllInsulationTypes(null)["name"]);
             Assert.Equal(new[] { "Wrap" }, (List<string>)MEP.Ducts.AllInsulation(null)["name"]);
             Assert.Equal(new[] { "Supply Air" }, (List<string>)MEP.Ducts.AllSystemTypes(null)["name"]);
+            RevitServices.Transactions.TransactionManager.Instance.ForceCloseTransaction();
             Assert.Equal("Done", MEP.Ducts.ConnectAirTerminalOnDuct(duct.Wrap(), terminal.Wrap()));
             Assert.Null(MEP.Ducts.ConnectAirTerminalOnDuct(NewPipe(doc, XYZ.Zero, XYZ.BasisX).Wrap(), terminal.Wrap()));
         }
@@ -112,9 +116,12 @@ namespace Tests
 
             var union = MEP.Fitting.CreateUnionByConector(null, End(pipe, 1), End(next, 0));
             Assert.Equal("Union", union.Name);
+            Assert.Contains(End(pipe, 1), MEP.Connectors.Closest(pipe.Wrap(), union));
             Assert.Equal(union.Id, End(pipe, 1).AllRefs.Single().Owner.Id.IntegerValue);
             Assert.Equal(new[] { "Executed" }, MEP.Fitting.CreateTransition(null, End(next, 1), End(last, 0)));
             Assert.Equal("Transition", End(last, 0).AllRefs.Single().Owner.Name);
+            Assert.Equal(new[] { "None" }, MEP.Fitting.CreateTransition(null, null, End(last, 1)));
+            Assert.False(doc.IsModifiable);
         }
 
         [Fact]
@@ -142,6 +149,7 @@ namespace Tests
 
             Assert.Equal("Weld", MEP.Connectors.GetFabricationConnectorName(null, 3));
             Assert.Equal("Execute", MEP.Connectors.Connect(pipe.Wrap(), next.Wrap()));
+            Assert.Equal("null", MEP.Connectors.Connect(pipe.Wrap(), NewPipe(doc, new XYZ(0, 5, 0), new XYZ(10, 5, 0)).Wrap()));
             Assert.Equal(new[] { false, true }, MEP.Connectors.IsConnected(ends));
             Assert.Same(ends[1], MEP.Connectors.GetConnectorClosestTo(ends, DS.Point.ByCoordinates(9, 0, 0)));
             Assert.Same(ends[0], MEP.Connectors.GetOpenConnectorClosestTo(pipe.ConnectorManager.Connectors, DS.Point.ByCoordinates(9, 0, 0)));
@@ -156,6 +164,9 @@ namespace Tests
             Assert.Equal(pipe.MEPSystem.Id.IntegerValue, MEP.Connectors.System(ends).First().Id);
             Assert.Equal(PipeSystemType.DomesticColdWater, MEP.Connectors.SystemType(ends[0]));
             Assert.Equal("Cold Water", MEP.Connectors.SystemType(null, ends).First().Name);
+            var tray = End(CableTray.Create(doc, new CableTrayType(doc, "Ladder").Id, XYZ.Zero, XYZ.BasisX, ElementId.InvalidElementId), 0);
+            Assert.Equal(new[] { null, "Cold Water" }, MEP.Connectors.SystemType(null, new List<Connector> { tray, ends[0] }).Select(t => t?.Name));
+            Assert.Null(MEP.Connectors.Radius(new List<Connector> { ends[0], tray }));
             Assert.Equal(new[] { End(next, 0), ends[1] }, MEP.Connectors.Closest(pipe.Wrap(), next.Wrap()));
             Assert.True(MEP.Connectors.Disconnect(null, ends[1], End(next, 0)));
             Assert.False(ends[1].IsConnected);

@@ -79,13 +79,15 @@ namespace MEP
 
             try 
             {
-                Transaction tx = new Transaction(Doc, "Create Transition");
-                tx.Start();
+                using (Transaction tx = new Transaction(Doc, "Create Transition"))
+                {
+                    tx.Start();
 
-                Autodesk.Revit.DB.FamilyInstance transition = Doc.Create.NewTransitionFitting(connectors1, connectors2);
+                    Autodesk.Revit.DB.FamilyInstance transition = Doc.Create.NewTransitionFitting(connectors1, connectors2);
 
-                Value.Add("Executed");
-                tx.Commit();
+                    Value.Add("Executed");
+                    tx.Commit();
+                }
             }
             catch(Exception e)
             {

@@ -35,14 +35,8 @@ namespace MEP
             Units units = doc.GetUnits();
 
             //Cable Tray creation
-            double xl1 = startPoint.X;
-            double yl1 = startPoint.Y;
-            double zl1 = startPoint.Z;
-            double xl2 = endPoint.X;
-            double yl2 = endPoint.Y;
-            double zl2 = endPoint.Z;
-            XYZ pt1 = new XYZ(xl1, yl1, zl1);
-            XYZ pt2 = new XYZ(xl2, yl2, zl2);
+            XYZ pt1 = startPoint.ToXyz();
+            XYZ pt2 = endPoint.ToXyz();
 
             // Start of the transaction to create the element
             //-----------------------------------------------
@@ -71,14 +65,8 @@ namespace MEP
             Units units = doc.GetUnits();
 
             //Cable Tray creation
-            double xl1 = curve.ToProtoType().StartPoint.X;
-            double yl1 = curve.ToProtoType().StartPoint.Y;
-            double zl1 = curve.ToProtoType().StartPoint.Z;
-            double xl2 = curve.ToProtoType().EndPoint.X;
-            double yl2 = curve.ToProtoType().EndPoint.Y;
-            double zl2 = curve.ToProtoType().EndPoint.Z;
-            XYZ pt1 = new XYZ(xl1, yl1, zl1);
-            XYZ pt2 = new XYZ(xl2, yl2, zl2);
+            XYZ pt1 = curve.GetEndPoint(0);
+            XYZ pt2 = curve.GetEndPoint(1);
 
             // Start of the transaction to create the element
             //-----------------------------------------------

@@ -83,6 +83,7 @@ namespace Autodesk.Revit.DB
         public BindingMap ParameterBindings { get; }
         public ProjectLocation ActiveProjectLocation { get; }
         public bool IsWorkshared { get { return false; } }
+        public bool IsModifiable { get; internal set; }
 
         internal IEnumerable<Element> Elements { get { return elements; } }
 
@@ -422,26 +423,30 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum TransactionStatus { Uninitialized, Started, Committed }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 
+    // While started, it makes its document modifiable; disposed unfinished, it rolls back, as in Revit.
     public class Transaction : IDisposable
     {
         private TransactionStatus status = TransactionStatus.Uninitialized;
         private string name;
+        private readonly Document document;
 
-        public Transaction(Document document) { }
-        public Transaction(Document document, string name) { this.name = name; }
+        public Transaction(Document document) { this.document = document; }
+        public Transaction(Document document, string name) : this(document) { this.name = name; }
 
         // Refuses, as Revit does, a transaction that has no name yet.
         public TransactionStatus Start()
         {
             if (string.IsNullOrEmpty(name)) throw new InvalidOperationException("The transaction has no name");
+            document.IsModifiable = true;
             return status = TransactionStatus.Started;
         }
         public TransactionStatus Start(string name) { this.name = name; return Start(); }
-        public TransactionStatus Commit() { return status = TransactionStatus.Committed; }
+        public TransactionStatus Commit() { document.IsModifiable = false; return status = TransactionStatus.Committed; }
+        public TransactionStatus RollBack() { document.IsModifiable = false; return status = TransactionStatus.RolledBack; }
         public bool HasStarted() { return status == TransactionStatus.Started; }
-        public void Dispose() { }
+        public void Dispose() { if (HasStarted()) RollBack(); }
     }
 
     // Where an element stands; moving or turning it moves or turns the element.

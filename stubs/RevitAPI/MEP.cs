@@ -26,6 +26,14 @@ namespace Autodesk.Revit.DB
         internal void Erase(Connector connector) { Items.Remove(connector); }
     }
 
+    // The connectors of a family instance, such as a fitting.
+    public class MEPModel
+    {
+        internal MEPModel() { }
+
+        public ConnectorManager ConnectorManager { get; } = new ConnectorManager();
+    }
+
     public class ConnectorManager
     {
         internal ConnectorManager(params Connector[] connectors)
@@ -56,7 +64,14 @@ namespace Autodesk.Revit.DB
         public ConnectorType ConnectorType { get { return ConnectorType.End; } }
         public Domain Domain { get { return Curve?.Domain ?? fittedTo.Domain; } }
         public ConnectorProfileType Shape { get { return Curve?.Shape ?? fittedTo.Shape; } }
-        public double Radius { get { return Curve != null ? Curve.Diameter / 2 : fittedTo.Radius; } }
+        public double Radius
+        {
+            get
+            {
+                if (Shape != ConnectorProfileType.Round) throw new InvalidOperationException("The connector is not round");
+                return Curve != null ? Curve.Diameter / 2 : fittedTo.Radius;
+            }
+        }
         public double Height { get { return Curve?.Height ?? fittedTo.Height; } }
         public double Angle { get { return 0; } }
         public string Description { get { return ""; } }
@@ -342,9 +357,10 @@ namespace Autodesk.Revit.DB.Mechanical
 
     public static class MechanicalUtils
     {
-        // Refuses, as Revit does, anything but a duct and an air terminal.
+        // Refuses, as Revit does, anything but a duct and an air terminal, and a document with no transaction open.
         public static bool ConnectAirTerminalOnDuct(Document document, ElementId airTerminalId, ElementId ductId)
         {
+            if (!document.IsModifiable) throw new InvalidOperationException("The document has no transaction open");
             if (!(document.GetElement(ductId) is Duct)) throw new Exceptions.ArgumentException("The element is not a duct");
             if (document.GetElement(airTerminalId)?.Category?.Id != new ElementId(BuiltInCategory.OST_DuctTerminal))
                 throw new Exceptions.ArgumentException("The element is not an air terminal");
@@ -414,7 +430,9 @@ namespace Autodesk.Revit.Creation
             for (var i = 0; i < ends.Length; i++)
             {
                 var end = ends[i];
-                end.ConnectTo(new Connector(fitting, i, () => end.Origin, () => end.CoordinateSystem.BasisZ.Negate(), end));
+                var connector = new Connector(fitting, i, () => end.Origin, () => end.CoordinateSystem.BasisZ.Negate(), end);
+                fitting.MEPModel.ConnectorManager.Connectors.Insert(connector);
+                end.ConnectTo(connector);
             }
             return fitting;
         }

@@ -64,7 +64,7 @@ namespace MEP
         {
             var doc1 = element1.InternalElement.Document;
             var closestConnectors = Closest(element1,element2);
-            var check = CheckDirection(closestConnectors[0], closestConnectors[1]);
+            var check = closestConnectors.Count > 1 && CheckDirection(closestConnectors[0], closestConnectors[1]);
             if(check)
             {
                 TransactionManager.Instance.EnsureInTransaction(doc1); 
@@ -147,14 +147,16 @@ namespace MEP
         public static List<string> Angle(List<Connector> connectors)
         {
             var angles = new List<string>();
-            try
+            foreach (var con in connectors)
             {
-                foreach (var con in connectors)
+                try
+                {
                     angles.Add(con.Angle.ToString(global::System.Globalization.CultureInfo.InvariantCulture));
-            }
-            catch(Exception)
-            {
-                angles.Add(string.Empty);
+                }
+                catch(Exception)
+                {
+                    angles.Add(string.Empty);
+                }
             }
             return angles;
         }
@@ -225,7 +227,7 @@ namespace MEP
             IEnumerable<double> R;
             try
             {
-                 R = connector.Select(c => c.Radius);
+                 R = connector.Select(c => c.Radius).ToList();
             }
             catch (Exception)
             {
@@ -286,7 +288,7 @@ namespace MEP
                     )
                 {
                     var mepSystem = con.MEPSystem;
-                    t.Add(doc_current.GetElement(mepSystem.GetTypeId()).ToDSType(true));
+                    t.Add(mepSystem == null ? null : doc_current.GetElement(mepSystem.GetTypeId()).ToDSType(true));
                 }
             }
             catch(Exception)
@@ -366,8 +368,8 @@ namespace MEP
         {
             var c1 = element1.InternalElement as MEPCurve;
             var c2 = element2.InternalElement as MEPCurve;
-            var conn1 = c2.ConnectorManager.Connectors;
-            var conn2 = c1.ConnectorManager.Connectors;
+            var conn1 = c2 != null ? c2.ConnectorManager.Connectors : ((Autodesk.Revit.DB.FamilyInstance)element2.InternalElement).MEPModel.ConnectorManager.Connectors;
+            var conn2 = c1 != null ? c1.ConnectorManager.Connectors : ((Autodesk.Revit.DB.FamilyInstance)element1.InternalElement).MEPModel.ConnectorManager.Connectors;
             var clo = new List<Connector>();
             Connector con1;
             Connector con2;

@@ -165,7 +165,9 @@ namespace MEP
                 var d = Duct.InternalElement;
                 var doc = d.Document;
                 var air = Airterminal.InternalElement;
+                TransactionManager.Instance.EnsureInTransaction(doc);
                 MechanicalUtils.ConnectAirTerminalOnDuct(doc , air.Id , d.Id);
+                TransactionManager.Instance.TransactionTaskDone();
                 return "Done";
             }
             catch(Exception e)

@@ -124,11 +124,10 @@ namespace MEP
             List<Element> insulationsTypes = new List<Element>();
             List<string> insulationsTypesname = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var insula = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulation)).ToElements().ToList();
+            var insula = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulationType)).ToElements().ToList();
             foreach (var type in insula)
             {
-                var typeId = type.GetTypeId();
-                insulationsTypes.Add(Doc.GetElement(typeId).ToDSType(true));
+                insulationsTypes.Add(type.ToDSType(true));
                 insulationsTypesname.Add(type.Name);
             }
             return new Dictionary<string, object>
