@@ -65,12 +65,14 @@ namespace Tests
             Near(1, 2, 0, RevitModel.FamilyInstance.PointReference(valve));
             Assert.Equal(instance.Id, RevitModel.FamilyInstance.Reference(valve).ElementId);
             Assert.Contains("FAMILY_SHARED", (List<string>)RevitModel.FamilyInstance.GetFamilyParameter(valve)["definitionName"]);
+            var open = doc.Application.Documents.Size;
             Assert.Equal(new[] { false }, RevitModel.FamilyInstance.IsShared(valve));
             Assert.Equal(new[] { "FamilyInstance Is Shared" }, RevitModel.FamilyInstance.SetFamilyShared(valve, true));
             Assert.Equal(new[] { true }, RevitModel.FamilyInstance.IsShared(valve));
             Assert.Equal("23.75.70", RevitModel.FamilyInstance.OmniClassNumber(valve));
             Assert.Equal("Valves", RevitModel.FamilyInstance.OmniClassTitle(valve));
             Assert.Equal("5", RevitModel.FamilyInstance.PartType(valve));
+            Assert.Equal(open, doc.Application.Documents.Size);
 
             Assert.IsType<Revit.Elements.FamilyType>(RevitModel.FamilyInstance.DuplicateFamilyType(valve, "Medium"));
             Assert.Equal(3, family.GetFamilySymbolIds().Count);
@@ -81,6 +83,8 @@ namespace Tests
             Assert.Equal("Large", instance.Symbol.Name);
             RevitModel.FamilyInstance.RenameFamily(valve, "Ball Valve");
             Assert.Equal("Ball Valve", family.Name);
+            Assert.Equal(new[] { "FamilyInstance None Shared" }, RevitModel.FamilyInstance.SetFamilyShared(valve, false));
+            Assert.Equal(new[] { false }, RevitModel.FamilyInstance.IsShared(valve));
         }
 
         [Fact]
@@ -108,9 +112,12 @@ namespace Tests
             Assert.Equal("Cold", ParameterUtils.getValue(target.LookupParameter("Flow Note")));
 
             Assert.Equal(new[] { "Shared Parameter Added Successfully" }, RevitModel.Parameter.AddShareParameterToFamily(valve, "Design Flow", "PG_MECHANICAL", true));
+            Assert.Single(doc.Application.Documents);
             Assert.Contains("Design Flow", doc.EditFamily(family).FamilyManager.Parameters.Select(p => p.Definition.Name));
             Assert.Equal(new[] { "Parameter Name Has Created In Family" }, RevitModel.Parameter.AddShareParameterToFamily(valve, "Design Flow", "PG_MECHANICAL", true));
+            var open = doc.Application.Documents.Size;
             Assert.Equal(new[] { "Remove Shared Parameter Successfully" }, RevitModel.Parameter.RemoveShareParameterToFamily(valve, "Design Flow"));
+            Assert.Equal(open, doc.Application.Documents.Size);
             Assert.Empty(doc.EditFamily(family).FamilyManager.Parameters);
 
             Assert.Single(RevitModel.Parameter.DeleteNonSharedProjectParam(null, "Flow Note"));

@@ -21,7 +21,7 @@ namespace Tests
             var all = RevitModel.Levels.GetAllLevel(null);
 
             Assert.Equal(new[] { "Level 1", "Level 2" }, (IEnumerable<string>)all["LevelName"]);
-            Assert.Equal(new List<double> { 0, 10 }, all["Elevation"]);
+            Assert.Equal(new List<double> { 0, 10.4 }, all["Elevation"]);
             Assert.All((IEnumerable<Revit.Elements.Element>)all["Level"], l => Assert.IsType<Revit.Elements.Level>(l));
             Assert.True(RevitModel.Levels.LevelHasView((Revit.Elements.Level)ground.Wrap()));
             Assert.False(RevitModel.Levels.LevelHasView((Revit.Elements.Level)roof.Wrap()));

@@ -65,6 +65,15 @@ namespace Tests
             Assert.Equal(pipe.Id.IntegerValue, found[0].Single().Id);
             Assert.Empty(found[1]);
             Assert.Equal(pipe.Id.IntegerValue, RevitModel.ElementType.Element(doc.GetElement(pipe.GetTypeId()).Wrap()).Id);
+            var steel = new PipeType(doc, "Steel");
+            var steelPipe = NewPipe(doc, XYZ.Zero, XYZ.BasisY);
+            steelPipe.ChangeTypeId(steel.Id);
+            Assert.Equal(steelPipe.Id.IntegerValue, RevitModel.ElementType.Element(steel.Wrap()).Id);
+            var valve = new FamilySymbol(new Family(doc, "Valve", BuiltInCategory.OST_MechanicalEquipment), "Small");
+            valve.Activate();
+            doc.Create.NewFamilyInstance(XYZ.Zero, valve, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+            doc.Create.NewFamilyInstance(XYZ.BasisX, valve, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+            Assert.Equal(valve.Family.Id.IntegerValue, RevitModel.Documents.GetAllFamilies(null).Single().Id);
             Assert.Equal("PipeCurves", DynaMEP.RevitElements.GetCategory(pipe.Wrap()).Name);
             Assert.Equal(pipe.Id, DynaMEP.RevitElements.GetId(pipe.Wrap()));
 

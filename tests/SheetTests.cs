@@ -147,12 +147,13 @@ namespace Tests
             var schedule = ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_PipeCurves));
             schedule.Name = "Pipe Schedule";
             schedule.Definition.AddField(ScheduleFieldType.Instance, new ElementId(BuiltInParameter.ALL_MODEL_MARK)).ColumnHeading = "Mark";
+            schedule.Definition.AddField(ScheduleFieldType.Instance, new ElementId(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS)).ColumnHeading = "Comments";
             var hidden = ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_PipeCurves));
             hidden.Definition.ShowHeaders = false;
             var placed = ScheduleSheetInstance.Create(doc, sheet.Id, schedule.Id, XYZ.Zero).Wrap();
 
             Assert.Equal(schedule.Id.IntegerValue, RevitModel.Schedule.GetAllSchedule(null).Single().Id);
-            Assert.Equal(schedule.Id.IntegerValue, RevitModel.Sheets.Schedule(sheet.Wrap()).Single().Id);
+            Assert.Empty(RevitModel.Sheets.Schedule(sheet.Wrap()));
             Assert.Equal(schedule.Id.IntegerValue, RevitModel.Sheets.Schedule(sheet.Wrap(), false).Single().Id);
             Assert.Same(placed, RevitModel.Schedule.CopyElement(sheet, otherSheet, placed));
             Assert.Equal(schedule.Id, new FilteredElementCollector(doc, otherSheet.Id).OfType<ScheduleSheetInstance>().Single().ScheduleId);
@@ -160,7 +161,7 @@ namespace Tests
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             var csv = RevitModel.Export.ScheduleToCsv(schedule.Wrap(), folder);
             Assert.Equal(Path.Combine(folder, "Pipe Schedule.csv"), csv);
-            Assert.Equal(new[] { "\"Mark\"", "\"P1\"", "\"P2\"" }, File.ReadAllLines(csv));
+            Assert.Equal(new[] { "\"Mark\",\"Comments\"", "\"P1\",\"\"", "\"P2\",\"\"" }, File.ReadAllLines(csv));
             Assert.Null(RevitModel.Export.ScheduleToCsv(schedule.Wrap(), Path.Combine(folder, "missing")));
         }
 

@@ -64,6 +64,7 @@ namespace RevitModel
             {
                 DefinitionName.Add(item.Definition.Name);
             }
+            TransactionManager.Instance.ForceCloseTransaction();
             familyDoc.LoadFamily(ParentDocument, new Revit.GeometryConversion.FamilyImportOptions());
             return new Dictionary<string, object>
             {
@@ -82,6 +83,8 @@ namespace RevitModel
             Rdb.Document familyDoc = ParentDocument.EditFamily(Family);
             TransactionManager.Instance.EnsureInTransaction(familyDoc);
             var back = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.FAMILY_SHARED).AsInteger();
+            TransactionManager.Instance.ForceCloseTransaction();
+            familyDoc.Close(false);
             List<bool> boolean = new List<bool>();
             if (back == 1)
             {
@@ -122,6 +125,8 @@ namespace RevitModel
             Rdb.Parameter PA = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.OMNICLASS_CODE);
             var back = PA.AsString();
             TransactionManager.Instance.TransactionTaskDone();
+            TransactionManager.Instance.ForceCloseTransaction();
+            familyDoc.Close(false);
             return back;
         }
         [IsVisibleInDynamoLibrary(true)]
@@ -138,6 +143,8 @@ namespace RevitModel
             Rdb.Parameter PA = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.OMNICLASS_DESCRIPTION);
             var back = PA.AsString();
             TransactionManager.Instance.TransactionTaskDone();
+            TransactionManager.Instance.ForceCloseTransaction();
+            familyDoc.Close(false);
             return back;
         }
         [IsVisibleInDynamoLibrary(true)]
@@ -156,6 +163,8 @@ namespace RevitModel
 
             var back = PA.AsValueString();
             TransactionManager.Instance.TransactionTaskDone();
+            TransactionManager.Instance.ForceCloseTransaction();
+            familyDoc.Close(false);
             return back;
         }
         [IsVisibleInDynamoLibrary(true)]
@@ -181,7 +190,12 @@ namespace RevitModel
                 }
                 else
                 {
-                    var duplicate = FamilySymbol.Duplicate(Family.Name);
+                    using (Rdb.Transaction tx = new Rdb.Transaction(ParentDocument))
+                    {
+                        tx.Start("duplicate");
+                        var duplicate = FamilySymbol.Duplicate(Family.Name);
+                        tx.Commit();
+                    }
                     var Shared = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.FAMILY_SHARED);
                     Shared.Set(0);
                     back.Add("FamilyInstance None Shared");
@@ -193,7 +207,9 @@ namespace RevitModel
                 back.Add("Can't Set family");
             }
             TransactionManager.Instance.TransactionTaskDone();
+            TransactionManager.Instance.ForceCloseTransaction();
             familyDoc.LoadFamily(ParentDocument, new Revit.GeometryConversion.FamilyImportOptions());
+            familyDoc.Close(false);
 
             return back;
         }

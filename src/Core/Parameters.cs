@@ -201,6 +201,7 @@ namespace RevitModel
                             tr.FamilyManager.AddParameter(ed, group, instance);
 
                             //Reload Family
+                            TransactionManager.Instance.ForceCloseTransaction();
                             tr.LoadFamily(doc, new FamilyOptions());
                             var check = "Shared Parameter Added Successfully";
                             message.Add(check);
@@ -212,6 +213,8 @@ namespace RevitModel
             {
 
             }
+            TransactionManager.Instance.ForceCloseTransaction();
+            tr.Close(false);
 
             return message;
 
@@ -337,6 +340,7 @@ namespace RevitModel
                                     }
 
                                 }
+                                TransactionManager.Instance.ForceCloseTransaction();
                                 tr.LoadFamily(doc, new FamilyOptions());
                                 var message2 = "Remove Shared Parameter Successfully";
                                 message.Add(message2);
@@ -355,6 +359,8 @@ namespace RevitModel
                 var message1 = "File Path Share Parameter Not Exit, Please Check Again";
                 message.Add(message1);
             }
+            TransactionManager.Instance.ForceCloseTransaction();
+            tr.Close(false);
 
 
 

@@ -69,7 +69,7 @@ namespace RevitModel
             foreach (Autodesk.Revit.DB.Element e in levels)
             {
                 var level = e as Autodesk.Revit.DB.Level;
-                elevation.Add(Math.Round(level.Elevation));
+                elevation.Add(level.Elevation);
 
             }
             Dictionary<string, Object> dict = new Dictionary<string, object>

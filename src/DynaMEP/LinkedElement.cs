@@ -104,7 +104,10 @@ namespace RevitModel
                 {
                     MEPLinkType.UnloadLocally(null);
                 }
-                MEPLinkType.Unload(null);
+                else
+                {
+                    MEPLinkType.Unload(null);
+                }
 
                 return MEPLinkType.ToDSType(true);
 

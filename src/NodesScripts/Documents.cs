@@ -46,7 +46,7 @@ namespace RevitModel
 
             } catch (Exception) { return null; }
 
-            return family_in_doc.Select(x => x.ToDSType(true));
+            return family_in_doc.GroupBy(x => x.Id).Select(x => x.First().ToDSType(true));
         }
 
         ////////////////////////////////////////////////////////////////////////////

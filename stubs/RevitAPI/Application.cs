@@ -21,6 +21,8 @@ namespace Autodesk.Revit.ApplicationServices
         public ViewDiscipline DefaultViewDiscipline { get; set; } = ViewDiscipline.Coordination;
         public string SharedParametersFilename { get; set; } = "";
         public Creation.Application Create { get; } = new Creation.Application();
+        internal System.Collections.Generic.List<Document> OpenDocuments { get; } = new System.Collections.Generic.List<Document>();
+        public DocumentSet Documents { get { return new DocumentSet(OpenDocuments); } }
 
         private string Folder(Environment.SpecialFolder root, string name)
         {

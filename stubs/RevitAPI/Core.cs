@@ -75,6 +75,7 @@ namespace Autodesk.Revit.DB
             Create = new Creation.Document(this);
             ParameterBindings = new BindingMap(this);
             ActiveProjectLocation = new ProjectLocation(this);
+            application.OpenDocuments.Add(this);
         }
 
         public ApplicationServices.Application Application { get; }
@@ -84,6 +85,13 @@ namespace Autodesk.Revit.DB
         public ProjectLocation ActiveProjectLocation { get; }
         public bool IsWorkshared { get { return false; } }
         public bool IsModifiable { get; internal set; }
+
+        // Refuses, as Revit does, to close a document with a transaction open.
+        public bool Close(bool saveModified)
+        {
+            if (IsModifiable) throw new InvalidOperationException("The document is currently modifiable! Close the transaction before closing the document.");
+            return Application.OpenDocuments.Remove(this);
+        }
 
         internal IEnumerable<Element> Elements { get { return elements; } }
 
@@ -230,8 +238,10 @@ namespace Autodesk.Revit.DB
 
         public virtual string FamilyName { get { return familyName; } }
 
+        // Refuses, as Revit does, a change to a document with no transaction open.
         public virtual ElementType Duplicate(string name)
         {
+            if (!Document.IsModifiable) throw new InvalidOperationException("The document has no transaction open");
             var copy = (ElementType)Copy();
             copy.Name = name;
             return copy;
@@ -341,6 +351,11 @@ namespace Autodesk.Revit.DB
         public int Size { get { return Items.Count; } }
         public IEnumerator<T> GetEnumerator() { return Items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class DocumentSet : ItemSet<Document>
+    {
+        internal DocumentSet(IEnumerable<Document> documents) : base(documents) { }
     }
 
     public class ParameterSet : ItemSet<Parameter>

@@ -15,7 +15,7 @@ namespace RevitModel
             Document doc = type.Document;
             List<Autodesk.Revit.DB.Element> elements = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(new ElementCategoryFilter(type.Category.Id)).ToElements().ToList();
            
-            return Revit.Elements.ElementWrapper.ToDSType(elements.FirstOrDefault(), true);
+            return Revit.Elements.ElementWrapper.ToDSType(elements.FirstOrDefault(e => e.GetTypeId() == type.Id), true);
            
         }
 

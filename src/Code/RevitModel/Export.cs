@@ -176,6 +176,7 @@ namespace RevitModel
                 {
                   ColumnHeaders = ExportColumnHeaders.MultipleRows,
                   Title = false,
+                  FieldDelimiter = ",",
                 };
                 // verify path to save File
                 // Remove invalid file name characters

@@ -20,11 +20,9 @@ namespace RevitModel
             Autodesk.Revit.DB.Element ele = titleblock.InternalElement;
             Document doc = ele.Document;
 
-            string width = ele.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsValueString();
-            double.TryParse(width, out double height_double_w);
+            double height_double_w = ele.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsDouble();
 
-            string height = ele.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsValueString();
-            double.TryParse(height, out double height_double_h);
+            double height_double_h = ele.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsDouble();
 
             return new Dictionary<string, object>
             {

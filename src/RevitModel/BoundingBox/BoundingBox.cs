@@ -86,8 +86,8 @@ namespace RevitModel
 		public static List<Revit.Elements.Element> MakeModelCurve(Autodesk.DesignScript.Geometry.BoundingBox boundingBox)
 		{
 			List<Revit.Elements.Element> a = new List<Revit.Elements.Element>();
-			Autodesk.DesignScript.Geometry.Point min = boundingBox.MinPoint;
-			Autodesk.DesignScript.Geometry.Point max = boundingBox.MaxPoint;
+			XYZ min = boundingBox.MinPoint.ToXyz();
+			XYZ max = boundingBox.MaxPoint.ToXyz();
 
 			var doc = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument;
 			RevitServices.Transactions.TransactionManager.Instance.ForceCloseTransaction();

@@ -45,13 +45,9 @@ namespace RevitModel
             Document m_doc = v.Document;
             Autodesk.Revit.DB.Element titleblock = new FilteredElementCollector(m_doc, v.Id).OfCategory(BuiltInCategory.OST_TitleBlocks)
             .ToElements().FirstOrDefault();
-            string strWidth = titleblock.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsValueString();
-            double width;
-            double.TryParse(strWidth, out width);
+            double width = titleblock.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsDouble();
 
-            string strHeight = titleblock.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsValueString();
-            double height;
-            double.TryParse(strHeight, out height);
+            double height = titleblock.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsDouble();
 
 
             return new Dictionary<string, object> { { "width", width }, { "height", height } };
@@ -150,7 +146,7 @@ namespace RevitModel
                 if (scheduleId == ElementId.InvalidElementId) continue;
                 if (revision)
                 {
-                    if (doc.GetElement(scheduleId) is ViewSchedule schedule)
+                    if (doc.GetElement(scheduleId) is ViewSchedule schedule && schedule.IsTitleblockRevisionSchedule)
                     {
                         revisionSchedules.Add(schedule.ToDSType(true));
                     }
