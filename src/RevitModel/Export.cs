@@ -21,13 +21,13 @@ namespace RevitModel
        
          
             Document docu = elementFab.InternalElement.Document;
-            List<ElementId> file = new List<ElementId>() { elementFab.InternalElement.Id };
+            List<ElementId> elementIds = new List<ElementId>() { elementFab.InternalElement.Id };
             
             try
             {
                 TransactionManager.Instance.EnsureInTransaction(docu);
                 FabricationUtils.ExportToPCF(docu,
-                file, folder + "\\" + name + ".PCF");
+                elementIds, folder + "\\" + name + ".PCF");
                 TransactionManager.Instance.TransactionTaskDone();
                 return "Exported to" + folder;
             }
@@ -119,9 +119,8 @@ namespace RevitModel
                 TaskDialog.Show("Warning", "Exported To" + folder, TaskDialogCommonButtons.Ok);
                 return true;
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                string message = e.Message;
                 transaction.Start();
                 doc.Delete(view.Id);
                 transaction.Commit();

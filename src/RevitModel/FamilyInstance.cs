@@ -122,8 +122,8 @@ namespace RevitModel
             Rdb.Document familyDoc = ParentDocument.EditFamily(Family);
             TransactionManager.Instance.EnsureInTransaction(familyDoc);
 
-            Rdb.Parameter PA = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.OMNICLASS_CODE);
-            var back = PA.AsString();
+            Rdb.Parameter parameter = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.OMNICLASS_CODE);
+            var back = parameter.AsString();
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
             familyDoc.Close(false);
@@ -140,8 +140,8 @@ namespace RevitModel
             Rdb.Document familyDoc = ParentDocument.EditFamily(Family);
             TransactionManager.Instance.EnsureInTransaction(familyDoc);
 
-            Rdb.Parameter PA = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.OMNICLASS_DESCRIPTION);
-            var back = PA.AsString();
+            Rdb.Parameter parameter = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.OMNICLASS_DESCRIPTION);
+            var back = parameter.AsString();
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
             familyDoc.Close(false);
@@ -158,10 +158,10 @@ namespace RevitModel
             Rdb.Document familyDoc = ParentDocument.EditFamily(Family);
             TransactionManager.Instance.EnsureInTransaction(familyDoc);
 
-            Rdb.Parameter PA = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.FAMILY_CONTENT_PART_TYPE);
+            Rdb.Parameter parameter = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.FAMILY_CONTENT_PART_TYPE);
 
 
-            var back = PA.AsValueString();
+            var back = parameter.AsValueString();
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
             familyDoc.Close(false);
@@ -193,7 +193,7 @@ namespace RevitModel
                     using (Rdb.Transaction tx = new Rdb.Transaction(ParentDocument))
                     {
                         tx.Start("duplicate");
-                        var duplicate = FamilySymbol.Duplicate(Family.Name);
+                        FamilySymbol.Duplicate(Family.Name);
                         tx.Commit();
                     }
                     var Shared = familyDoc.OwnerFamily.get_Parameter(Rdb.BuiltInParameter.FAMILY_SHARED);
@@ -236,15 +236,15 @@ namespace RevitModel
             using (Rdb.Transaction tx = new Rdb.Transaction(doc))
             {
                 tx.Start("change");
-                var family = Family.GetFamilySymbolIds();
-                foreach (var item in family)
+                var symbolIds = Family.GetFamilySymbolIds();
+                foreach (var item in symbolIds)
                 {
-                    Rdb.Element elemment = doc.GetElement(item);
-                    if (elemment.Name.Equals(nameType))
+                    Rdb.Element symbol = doc.GetElement(item);
+                    if (symbol.Name.Equals(nameType))
                     {
-                        back.Add("Deleted FamilyType " + elemment.Name);
+                        back.Add("Deleted FamilyType " + symbol.Name);
 
-                        doc.Delete(elemment.Id);
+                        doc.Delete(symbol.Id);
 
                     }
                 }
@@ -254,7 +254,7 @@ namespace RevitModel
         }
         public static List<string> RenameFamilyType(Rvt.Element familyinstance, string oldName, string newName)
         {
-            Rdb.Element element = (Rdb.Element)familyinstance.InternalElement;
+            Rdb.Element element = familyinstance.InternalElement;
             Rdb.Document doc = element.Document;
             Rdb.FamilyInstance FamilyInstance = element as Rdb.FamilyInstance;
             Rdb.Family Family = FamilyInstance.Symbol.Family;
@@ -262,13 +262,13 @@ namespace RevitModel
             using (Rdb.Transaction tx = new Rdb.Transaction(doc))
             {
                 tx.Start("change");
-                var family = Family.GetFamilySymbolIds();
-                foreach (var item in family)
+                var symbolIds = Family.GetFamilySymbolIds();
+                foreach (var item in symbolIds)
                 {
-                    Rdb.Element elemment = doc.GetElement(item);
-                    if (elemment.Name.Equals(oldName))
+                    Rdb.Element symbol = doc.GetElement(item);
+                    if (symbol.Name.Equals(oldName))
                     {
-                        elemment.Name = newName;
+                        symbol.Name = newName;
                         back.Add("Renamed");
 
                     }
@@ -281,7 +281,7 @@ namespace RevitModel
         }
         public static List<string> RenameFamily(Rvt.Element familyinstance, string newName)
         {
-            Rdb.Element element = (Rdb.Element)familyinstance.InternalElement;
+            Rdb.Element element = familyinstance.InternalElement;
             Rdb.Document doc = element.Document;
             Rdb.FamilyInstance FamilyInstance = element as Rdb.FamilyInstance;
             Rdb.Family Family = FamilyInstance.Symbol.Family;
@@ -297,7 +297,7 @@ namespace RevitModel
         }
         public static string ChangefamilyType(Rvt.Element familyinstance, string typeName)
         {
-            Rdb.Element element = (Rdb.Element)familyinstance.InternalElement;
+            Rdb.Element element = familyinstance.InternalElement;
             Rdb.Document doc = element.Document;
             Rdb.FamilyInstance FamilyInstances = (Rdb.FamilyInstance)familyinstance.InternalElement;
 
@@ -305,9 +305,9 @@ namespace RevitModel
 
             Rdb.FamilySymbol FamilySymbol = FamilyInstances.Symbol;
             ICollection<Rdb.ElementId> similarTypeIds = FamilySymbol.GetSimilarTypes();
-            foreach (Rdb.ElementId simil in similarTypeIds)
+            foreach (Rdb.ElementId typeId in similarTypeIds)
             {
-                Rdb.Element el = doc.GetElement(simil);
+                Rdb.Element el = doc.GetElement(typeId);
                 if (el.Name.Equals(typeName))
                 {
                     element.ChangeTypeId(el.Id);
@@ -320,21 +320,21 @@ namespace RevitModel
         public static IEnumerable<Rvt.Element> FamilyInstanceByName([DF("null")] Rdb.Document doc, string Name)
         {
             Rdb.Document document = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var allGrid = new Rdb.FilteredElementCollector(document)
+            var instances = new Rdb.FilteredElementCollector(document)
                 .OfClass(typeof(Rdb.FamilyInstance))
                 .Where(x => x.Name == Name);
-            return allGrid.Select(x => x.ToDSType(true));
+            return instances.Select(x => x.ToDSType(true));
         }
         public static IEnumerable<Rvt.Element> GetInstancesBySymbol(Rdb.FamilySymbol FamilySymbol)
         {
             Rdb.Document document = FamilySymbol.Document;
 
-            var RevitFilter = new Rdb.FilteredElementCollector(document).OfClass(typeof(Rdb.FamilyInstance))
+            var instances = new Rdb.FilteredElementCollector(document).OfClass(typeof(Rdb.FamilyInstance))
                     .Cast<Rdb.FamilyInstance>()
                     .Where(fi => fi.Symbol.Id == FamilySymbol.Id).ToList();
 
 
-            return RevitFilter.Select(x => x.ToDSType(true));
+            return instances.Select(x => x.ToDSType(true));
         }
         public static DG.Point PointReference(Rvt.Element familyinstance)
         {
@@ -365,10 +365,10 @@ namespace RevitModel
                 document.Regenerate();
             }
 
-            var Family = document.Create.NewFamilyInstance(point.ToXyz(), famSymbol, Rdb.Structure.StructuralType.NonStructural);
+            var instance = document.Create.NewFamilyInstance(point.ToXyz(), famSymbol, Rdb.Structure.StructuralType.NonStructural);
 
             TransactionManager.Instance.TransactionTaskDone();
-            return Family.ToDSType(true);
+            return instance.ToDSType(true);
         }
     }
 }

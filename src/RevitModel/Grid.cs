@@ -16,32 +16,30 @@ namespace RevitModel
             Rdb.View viewR = view.InternalElement as Rdb.View;
             Rdb.Document doc = viewR.Document;
             TransactionManager.Instance.EnsureInTransaction(doc);
-            List<Rdb.DatumPlane> Grid = GridorLevel.Select(x => x.InternalElement).Cast<Rdb.DatumPlane>().ToList();
-            foreach (Rdb.DatumPlane Datum in Grid)
+            List<Rdb.DatumPlane> datums = GridorLevel.Select(x => x.InternalElement).Cast<Rdb.DatumPlane>().ToList();
+            foreach (Rdb.DatumPlane Datum in datums)
             {
                 Datum.SetDatumExtentType(Rdb.DatumEnds.End0, viewR, Rdb.DatumExtentType.ViewSpecific);
                 Datum.SetDatumExtentType(Rdb.DatumEnds.End1, viewR, Rdb.DatumExtentType.ViewSpecific);
             }
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
-            var respond = "Execute";
-            return respond;
+            return "Execute";
         }
         public static string Convert2DTo3D(Rvt.Views.View view, List<Rvt.Element> GridorLevel)
         {
             Rdb.View viewR = view.InternalElement as Rdb.View;
             Rdb.Document doc = viewR.Document;
             TransactionManager.Instance.EnsureInTransaction(doc);
-            List<Rdb.DatumPlane> Grid = GridorLevel.Select(x => x.InternalElement).Cast<Rdb.DatumPlane>().ToList();
-            foreach (Rdb.DatumPlane Datum in Grid)
+            List<Rdb.DatumPlane> datums = GridorLevel.Select(x => x.InternalElement).Cast<Rdb.DatumPlane>().ToList();
+            foreach (Rdb.DatumPlane Datum in datums)
             {
                 Datum.SetDatumExtentType(Rdb.DatumEnds.End0, viewR, Rdb.DatumExtentType.Model);
                 Datum.SetDatumExtentType(Rdb.DatumEnds.End1, viewR, Rdb.DatumExtentType.Model);
             }
             TransactionManager.Instance.TransactionTaskDone();
             TransactionManager.Instance.ForceCloseTransaction();
-            var respond = "Execute";
-            return respond;
+            return "Execute";
         }
         public static string Bubble(string BubbleType, List<Rvt.Element> Grid, Rvt.Views.View view)
         {

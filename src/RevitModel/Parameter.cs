@@ -153,27 +153,26 @@ namespace RevitModel
                 throw new ArgumentNullException("Please Insert File Share Parameter");
             }
 
-            Document tr = null;
+            Document familyDoc = null;
             Family family = null;
             try
             {
-                var element2 = element.InternalElement;
-                var input = (Autodesk.Revit.DB.FamilyInstance)element2;
-                family = input.Symbol.Family;
+                var familyInstance = (Autodesk.Revit.DB.FamilyInstance)element.InternalElement;
+                family = familyInstance.Symbol.Family;
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
-                tr = doc.EditFamily(family);
+                familyDoc = doc.EditFamily(family);
             }
             catch (Exception ex)
             {
                 family = (Family)element.InternalElement;
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
-                tr = doc.EditFamily(family);
+                familyDoc = doc.EditFamily(family);
             }
             
 
-            var manager = tr.FamilyManager;
+            var manager = familyDoc.FamilyManager;
 
 
             foreach (FamilyParameter para in manager.Parameters)
@@ -182,13 +181,12 @@ namespace RevitModel
 
                 if (parameterName.Contains(familyParaDef))
                 {
-                    var parameterNameHasExit = "Parameter Name Has Created In Family";
-                    message.Add(parameterNameHasExit);
+                    message.Add("Parameter Name Has Created In Family");
                 }
             }
 
 
-            TransactionManager.Instance.EnsureInTransaction(tr);
+            TransactionManager.Instance.EnsureInTransaction(familyDoc);
             try
             {
                 foreach (DefinitionGroup dg in openFile.Groups)
@@ -198,13 +196,12 @@ namespace RevitModel
                         if (ed.Name == parameterName)
                         {
                             BuiltInParameterGroup group = (BuiltInParameterGroup)Enum.Parse(typeof(BuiltInParameterGroup), builtinParameterGroup);
-                            tr.FamilyManager.AddParameter(ed, group, instance);
+                            familyDoc.FamilyManager.AddParameter(ed, group, instance);
 
                             //Reload Family
                             TransactionManager.Instance.ForceCloseTransaction();
-                            tr.LoadFamily(doc, new FamilyOptions());
-                            var check = "Shared Parameter Added Successfully";
-                            message.Add(check);
+                            familyDoc.LoadFamily(doc, new FamilyOptions());
+                            message.Add("Shared Parameter Added Successfully");
                         }
                     }
                 }
@@ -214,7 +211,7 @@ namespace RevitModel
 
             }
             TransactionManager.Instance.ForceCloseTransaction();
-            tr.Close(false);
+            familyDoc.Close(false);
 
             return message;
 
@@ -240,31 +237,31 @@ namespace RevitModel
                 var sourceParam = inputsource.LookupParameter(parameterName);
                 var current = ParameterUtils.getValue(sourceParam);
 
-                var esource = Element.ParameterExits(doc, elementsource, parameterName);
-                var etarget = Element.ParameterExits(doc, elementtarget, parameterName);
+                var sourceHasParameter = Element.ParameterExits(doc, elementsource, parameterName);
+                var targetHasParameter = Element.ParameterExits(doc, elementtarget, parameterName);
 
-                if (esource == false)
+                if (sourceHasParameter == false)
                 {
                     message = "Parameter Not Exit In Element Source, Check Again Parameter Name";
                     list.Add(message);
                     
                 }
-                if(etarget == false)
+                if(targetHasParameter == false)
                 {
                     message = "Parameter Not Exit In Element Target, Check Again Parameter Name";
                     list.Add(message);
                 }
 
-                var test = inputtarget.LookupParameter(parameterName);
+                var targetParam = inputtarget.LookupParameter(parameterName);
                 
                 TransactionManager.Instance.ForceCloseTransaction();
 
-                using (Transaction m = new Transaction(doc))
+                using (Transaction tx = new Transaction(doc))
                 {
-                    m.Start("Transfer");
-                    ParameterUtils.setValue(test, current);
+                    tx.Start("Transfer");
+                    ParameterUtils.setValue(targetParam, current);
                     list.Add(transfer);
-                    m.Commit();
+                    tx.Commit();
                 }
 
             }
@@ -290,7 +287,7 @@ namespace RevitModel
 
 
 
-            Document tr = null;
+            Document familyDoc = null;
             Family family = null;
 
             var input = element.InternalElement;
@@ -303,7 +300,7 @@ namespace RevitModel
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
                 
-                tr = doc.EditFamily(family);
+                familyDoc = doc.EditFamily(family);
             }
             catch (Exception ex)
             {
@@ -312,12 +309,12 @@ namespace RevitModel
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
 
-                tr = doc.EditFamily(family);
+                familyDoc = doc.EditFamily(family);
             }
 
 
 
-            TransactionManager.Instance.EnsureInTransaction(tr);
+            TransactionManager.Instance.EnsureInTransaction(familyDoc);
             try
             {
 
@@ -330,20 +327,19 @@ namespace RevitModel
                         {
                             if (ed.Name == parameterName)
                             {
-                                var paramSet = tr.FamilyManager.Parameters;
+                                var paramSet = familyDoc.FamilyManager.Parameters;
                                 foreach (FamilyParameter p in paramSet)
                                 {
                                     if (p.Definition.Name == parameterName)
                                     {
-                                        tr.FamilyManager.RemoveParameter(p);
+                                        familyDoc.FamilyManager.RemoveParameter(p);
 
                                     }
 
                                 }
                                 TransactionManager.Instance.ForceCloseTransaction();
-                                tr.LoadFamily(doc, new FamilyOptions());
-                                var message2 = "Remove Shared Parameter Successfully";
-                                message.Add(message2);
+                                familyDoc.LoadFamily(doc, new FamilyOptions());
+                                message.Add("Remove Shared Parameter Successfully");
 
 
                             }
@@ -356,11 +352,10 @@ namespace RevitModel
             }
             catch (Exception ex)
             {
-                var message1 = "File Path Share Parameter Not Exit, Please Check Again";
-                message.Add(message1);
+                message.Add("File Path Share Parameter Not Exit, Please Check Again");
             }
             TransactionManager.Instance.ForceCloseTransaction();
-            tr.Close(false);
+            familyDoc.Close(false);
 
 
 
@@ -379,7 +374,7 @@ namespace RevitModel
                 ICollection<ElementId> collection = parameterCollector.OfClass(typeof(SharedParameterElement)).ToElementIds();
 
 
-                var result = revitDoc.Delete(collection);
+                revitDoc.Delete(collection);
                 TransactionManager.Instance.TransactionTaskDone();
                 return true;
             }
@@ -400,8 +395,7 @@ namespace RevitModel
 
             if (projectParameter != null)
             {
-                var poop = revitDoc.Delete(projectParameter.Id);
-                return poop;
+                return revitDoc.Delete(projectParameter.Id);
             }
             else
             {

@@ -46,11 +46,11 @@ namespace RevitModel
         {
             var revitDoc = doc ?? Documents.Current();
             var projectLocation = revitDoc.ActiveProjectLocation;
-            var projectPostion = projectLocation.GetProjectPosition(Autodesk.Revit.DB.XYZ.Zero);
+            var projectPosition = projectLocation.GetProjectPosition(Autodesk.Revit.DB.XYZ.Zero);
             return new Dictionary<string, object>
             {
-                {"angle", projectPostion.Angle / Math.PI * 180},
-                {"vector", Autodesk.DesignScript.Geometry.Vector.ByCoordinates(Math.Sin(projectPostion.Angle), Math.Cos(projectPostion.Angle), 0) }
+                {"angle", projectPosition.Angle / Math.PI * 180},
+                {"vector", Autodesk.DesignScript.Geometry.Vector.ByCoordinates(Math.Sin(projectPosition.Angle), Math.Cos(projectPosition.Angle), 0) }
             };
         }
     }

@@ -20,14 +20,14 @@ namespace RevitModel
             Autodesk.Revit.DB.Element ele = titleblock.InternalElement;
             Document doc = ele.Document;
 
-            double height_double_w = ele.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsDouble();
+            double width = ele.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsDouble();
 
-            double height_double_h = ele.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsDouble();
+            double height = ele.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsDouble();
 
             return new Dictionary<string, object>
             {
-                {"width", height_double_w},
-                { "height", height_double_h}
+                {"width", width},
+                { "height", height}
             };
         }
 
