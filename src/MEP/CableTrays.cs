@@ -26,7 +26,7 @@ namespace MEP
             Document doc = cabletrayType.InternalElement.Document;
 
             // Determines the level of the references element
-            ElementId levelId = ((Autodesk.Revit.DB.Element)level).Id;
+            ElementId levelId = level.Id;
 
             // Determines the id of the specified family type
             ElementId typeId = new ElementId(cabletrayType.Id);
@@ -42,11 +42,11 @@ namespace MEP
             //-----------------------------------------------
 
             TransactionManager.Instance.EnsureInTransaction(doc);
-            CableTray textNote = CableTray.Create(doc, typeId, pt1, pt2, levelId);
+            CableTray cableTray = CableTray.Create(doc, typeId, pt1, pt2, levelId);
             TransactionManager.Instance.TransactionTaskDone();
 
             // Return the created element
-            return textNote.ToDSType(true);
+            return cableTray.ToDSType(true);
         }
 
         [NodeCategory("Create")]
@@ -56,7 +56,7 @@ namespace MEP
             Document doc = cabletrayType.InternalElement.Document;
 
             // Determines the level of the references element
-            ElementId levelId = ((Autodesk.Revit.DB.Element)level).Id;
+            ElementId levelId = level.Id;
 
             // Determines the id of the specified family type
             ElementId typeId = new ElementId(cabletrayType.Id);
@@ -72,11 +72,11 @@ namespace MEP
             //-----------------------------------------------
 
             TransactionManager.Instance.EnsureInTransaction(doc);
-            CableTray textNote = CableTray.Create(doc, typeId, pt1, pt2, levelId);
+            CableTray cableTray = CableTray.Create(doc, typeId, pt1, pt2, levelId);
             TransactionManager.Instance.TransactionTaskDone();
 
             // Return the created element
-            return textNote.ToDSType(true);
+            return cableTray.ToDSType(true);
         }
     }
 }

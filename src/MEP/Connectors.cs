@@ -31,8 +31,7 @@ namespace MEP
         {
             var doc_current = doc ?? DocumentManager.Instance.CurrentDBDocument;
             var fabricationconfiguration = FabricationConfiguration.GetFabricationConfiguration(doc_current);
-            var fabricationconnector_name = fabricationconfiguration.GetFabricationConnectorName(ConnectorId);
-            return fabricationconnector_name;
+            return fabricationconfiguration.GetFabricationConnectorName(ConnectorId);
         }
 
         /// <summary>
@@ -42,13 +41,11 @@ namespace MEP
         /// <returns></returns>
         public static IEnumerable<IEnumerable<Connector>> Connector(ConnectorManager ConnectorManager)
         {
-            var Connectors_List = new List<ConnectorSet>();
-            var Connector_Set = ConnectorManager.Connectors;
+            var connectorSets = new List<ConnectorSet>();
 
-            Connectors_List.Add(Connector_Set);
+            connectorSets.Add(ConnectorManager.Connectors);
 
-            var selected_list = Connectors_List.Select(x => x.Cast<Connector>());
-            return selected_list;
+            return connectorSets.Select(x => x.Cast<Connector>());
         }
 
         /// <summary>
@@ -84,22 +81,22 @@ namespace MEP
         /// <returns></returns>
         public static Connector GetConnectorClosestTo(List<Connector> connectors, Point point)
         {
-            Connector der = null;
-            var comp = double.MaxValue;
+            Connector closest = null;
+            var minDistance = double.MaxValue;
             foreach (Connector c in connectors)
             {
                 try
                 {
                     var dist = c.Origin.DistanceTo(point.ToXyz());
-                    if (dist < comp)
+                    if (dist < minDistance)
                     {
-                        der = c;
-                        comp = dist;
+                        closest = c;
+                        minDistance = dist;
                     }
                 }
                 catch { }
             }
-            return der;
+            return closest;
         }
 
         /// <summary>
@@ -111,17 +108,17 @@ namespace MEP
         [NodeCategory("Query")]
         public static List<bool> IsConnected(List<Connector> connector)
         {
-            var onn = new List<bool>();
-            foreach (var array in connector)
+            var connected = new List<bool>();
+            foreach (var con in connector)
             {
-                if(!array.IsConnected)
+                if(!con.IsConnected)
                 {
-                    onn.Add(false);
+                    connected.Add(false);
                     continue;
                 }
-                    onn.Add(true);
+                    connected.Add(true);
             }
-            return onn;
+            return connected;
         }
 
         /// <summary>
@@ -131,10 +128,10 @@ namespace MEP
         /// <returns></returns>
         public static List<int> Ids(List<Connector> connector)
         {
-            var congratulations = new List<int>();
+            var ids = new List<int>();
             foreach(var con in connector)
-                congratulations.Add(con.Id);
-            return congratulations;
+                ids.Add(con.Id);
+            return ids;
         }
 
         /// <summary>
@@ -280,7 +277,7 @@ namespace MEP
         [NodeCategory("Query")]
         public static List<Element> SystemType([DefaultArgument("null")] Document doc, List<Connector> connector)
         {
-            var t = new List<Element>();
+            var systemTypes = new List<Element>();
             try
             {
                 var doc_current = doc ?? DocumentManager.Instance.CurrentDBDocument;
@@ -288,15 +285,15 @@ namespace MEP
                     )
                 {
                     var mepSystem = con.MEPSystem;
-                    t.Add(mepSystem == null ? null : doc_current.GetElement(mepSystem.GetTypeId()).ToDSType(true));
+                    systemTypes.Add(mepSystem == null ? null : doc_current.GetElement(mepSystem.GetTypeId()).ToDSType(true));
                 }
             }
             catch(Exception)
             {
-                t.Add(null);
+                systemTypes.Add(null);
             }
 
-            return t;
+            return systemTypes;
         }
 
         /// <summary>
@@ -327,22 +324,22 @@ namespace MEP
         [IsVisibleInDynamoLibrary(false)]
         public static Connector GetOpenConnectorClosestTo(ConnectorSet connectorrset, Point point)
         {
-            Connector der = null;
-            var comp = double.MaxValue;
+            Connector closest = null;
+            var minDistance = double.MaxValue;
             foreach (Connector c in connectorrset)
             {
                 try
                 {
                     var dist = c.Origin.DistanceTo(point.ToXyz());
-                    if (dist < comp && !c.IsConnected)
+                    if (dist < minDistance && !c.IsConnected)
                     {
-                        der = c;
-                        comp = dist;
+                        closest = c;
+                        minDistance = dist;
                     }
                 }
                 catch { }
             }
-            return der;
+            return closest;
         }
 
         /// <summary>
@@ -370,7 +367,7 @@ namespace MEP
             var c2 = element2.InternalElement as MEPCurve;
             var conn1 = c2 != null ? c2.ConnectorManager.Connectors : ((Autodesk.Revit.DB.FamilyInstance)element2.InternalElement).MEPModel.ConnectorManager.Connectors;
             var conn2 = c1 != null ? c1.ConnectorManager.Connectors : ((Autodesk.Revit.DB.FamilyInstance)element1.InternalElement).MEPModel.ConnectorManager.Connectors;
-            var clo = new List<Connector>();
+            var closest = new List<Connector>();
             Connector con1;
             Connector con2;
             foreach (Connector cn1 in conn1)
@@ -386,11 +383,11 @@ namespace MEP
                         break;
                     }
                 }
-                clo.Add(con1);
-                clo.Add(con2);
+                closest.Add(con1);
+                closest.Add(con2);
             }
-            clo.RemoveAll(item => item == null);
-            return clo;
+            closest.RemoveAll(item => item == null);
+            return closest;
         }
 
         /// <summary>
@@ -433,41 +430,37 @@ namespace MEP
         public static Connector StartConnector(Element element)
         {
             var internalelement = element.InternalElement;
-            Connector scon = null;
+            Connector start = null;
             if (internalelement is Pipe pipe)
             {
                 var locationline = (pipe.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                var Spoint = pipe.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
-                scon = Spoint;
+                start = pipe.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
             }
             else
             {
                 if (internalelement is Duct duct)
                 {
                     var locationline = (duct.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                    var Spoint = duct.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
-                    scon = Spoint;
+                    start = duct.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
                 }
                 else
                 {
                     if (internalelement is CableTray tray)
                     {
                         var locationline = (tray.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                        var Spoint = tray.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
-                        scon = Spoint;
+                        start = tray.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
                     }
                     else
                     {
                         if (internalelement is Conduit conduit)
                         {
                             var locationline = (conduit.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                            var Spoint = conduit.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
-                            scon = Spoint;
+                            start = conduit.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.StartPoint(locationline)));
                         }
                     }
                 }
             }
-            return scon;
+            return start;
         }
 
         /// <summary>
@@ -480,41 +473,37 @@ namespace MEP
         public static Connector EndConnector(Element element)
         {
             var internalelement = element.InternalElement;
-            Connector eoc = null;
+            Connector end = null;
             if (internalelement is Pipe pipe)
             {
                 var locationline = (pipe.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                var Epoint = pipe.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
-                eoc = Epoint;
+                end = pipe.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
             }
             else
             {
                 if (internalelement is Duct duct)
                 {
                     var locationline = (duct.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                    var Epoint = duct.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
-                    eoc = Epoint;
+                    end = duct.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
                 }
                 else
                 {
                     if (internalelement is CableTray tray)
                     {
                         var locationline = (tray.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                        var Epoint = tray.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
-                        eoc = Epoint;
+                        end = tray.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
                     }
                     else
                     {
                         if (internalelement is Conduit conduit)
                         {
                             var locationline = (conduit.Location as LocationCurve)?.Curve as Autodesk.Revit.DB.Line;
-                            var Epoint = conduit.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
-                            eoc = Epoint;
+                            end = conduit.ConnectorManager.Connectors.Cast<Connector>().Where(m => m.ConnectorType == ConnectorType.End).ToList().First(m => m.Origin.IsAlmostEqualTo(Geometry.Line.EndPoint(locationline)));
                         }
                     }
                 }
             }
-            return eoc;
+            return end;
         }
 
         /// <summary>

@@ -27,8 +27,8 @@ namespace MEP
             {
                 throw new ArgumentNullException("Duct");
             }
-            var Ducts = (Autodesk.Revit.DB.Mechanical.Duct)Duct.InternalElement;
-            var Revitdoc = Ducts.Document;
+            var duct = (Autodesk.Revit.DB.Mechanical.Duct)Duct.InternalElement;
+            var Revitdoc = duct.Document;
 
             FilteredElementCollector collector = new FilteredElementCollector(Revitdoc)
                 .OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctInsulation));
@@ -37,7 +37,7 @@ namespace MEP
 
             foreach (Autodesk.Revit.DB.Mechanical.DuctInsulation _insulation in collector)
             {
-                var hostId = _insulation.HostElementId == Ducts.Id;
+                var hostId = _insulation.HostElementId == duct.Id;
                 if (hostId) { insulation = _insulation.ToDSType(true); }
             }
             return insulation;
@@ -49,15 +49,15 @@ namespace MEP
         {
             string result = "";
             var doc = duct.FirstOrDefault().InternalElement.Document;
-            var InType = doc.GetElement(ductInsulationType.UniqueId).Id;
+            var insulationTypeId = doc.GetElement(ductInsulationType.UniqueId).Id;
             Thickness = Thickness * 0.00328084;
             try
             {
                 foreach (Element d in duct)
                 {
                     TransactionManager.Instance.EnsureInTransaction(doc);
-                    var t = doc.GetElement(d.UniqueId).Id;
-                    DuctInsulation insulation = Autodesk.Revit.DB.Mechanical.DuctInsulation.Create(doc, t, InType, Thickness);
+                    var ductId = doc.GetElement(d.UniqueId).Id;
+                    Autodesk.Revit.DB.Mechanical.DuctInsulation.Create(doc, ductId, insulationTypeId, Thickness);
                     TransactionManager.Instance.TransactionTaskDone();
                 }
                 result = "Created";
@@ -78,67 +78,66 @@ namespace MEP
         public static IDictionary AllDuctTypes([DefaultArgumentAttribute("null")]Document doc ,bool fresh = true)
         {
             char[] delimiters = new char[] { ' ' };
-            List<Element> Duct = new List<Element>();
-            List<string> DuctTypes = new List<string>();
+            List<Element> ductTypes = new List<Element>();
+            List<string> names = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var insulation = (IList<Autodesk.Revit.DB.Element>)new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctType)).ToList();
-            foreach (var type in insulation)
+            var types = new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctType)).ToList();
+            foreach (var type in types)
             {
-                var StructuralD = (DuctType)type;
-                Duct.Add(StructuralD.ToDSType(true));
-                DuctTypes.Add(StructuralD.FamilyName.Split(delimiters)[0] + " " + type.Name);
+                var ductType = (DuctType)type;
+                ductTypes.Add(ductType.ToDSType(true));
+                names.Add(ductType.FamilyName.Split(delimiters)[0] + " " + type.Name);
             }
             return new Dictionary<string, object>
             {
-                { "ductTypes", Duct },
-                { "nameTypes", DuctTypes }
+                { "ductTypes", ductTypes },
+                { "nameTypes", names }
             };
         }
         [MultiReturn(new string[] { "ductInsulationTypes", "name" })]
         [IsVisibleInDynamoLibrary(true)]
         public static IDictionary AllInsulationTypes([DefaultArgumentAttribute("null")] Document doc, bool fresh = true)
         {
-            List<Element> Duct = new List<Element>();
-            List<string> DuctTypes = new List<string>();
+            List<Element> insulationTypes = new List<Element>();
+            List<string> names = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var insulation = (IList<Autodesk.Revit.DB.Element>)new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctInsulationType)).ToList();
-            foreach (var type in insulation)
+            var types = new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctInsulationType)).ToList();
+            foreach (var type in types)
             {
-                var StructuralD = (DuctInsulationType)type;
-                Duct.Add(StructuralD.ToDSType(true));
-                DuctTypes.Add(type.Name);
+                insulationTypes.Add(type.ToDSType(true));
+                names.Add(type.Name);
             }
             return new Dictionary<string, object>
             {
-                { "ductInsulationTypes", Duct },
-                { "name", DuctTypes }
+                { "ductInsulationTypes", insulationTypes },
+                { "name", names }
             };
         }
         [MultiReturn(new string[] { "ductInsulation", "name" })]
         [IsVisibleInDynamoLibrary(true)]
         public static IDictionary AllInsulation([DefaultArgumentAttribute("null")] Document doc, bool fresh = true)
         {
-            List<Element> Duct = new List<Element>();
-            List<string> DuctTypes = new List<string>();
+            List<Element> insulations = new List<Element>();
+            List<string> names = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var insulation = (IList<Autodesk.Revit.DB.Element>)new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctInsulation)).ToList();
-            foreach (var type in insulation)
+            var elements = new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.DuctInsulation)).ToList();
+            foreach (var insulation in elements)
             {
-                Duct.Add(type.ToDSType(true));
-                DuctTypes.Add(type.Name);
+                insulations.Add(insulation.ToDSType(true));
+                names.Add(insulation.Name);
             }
             return new Dictionary<string, object>
             {
-                { "ductInsulation", Duct },
-                { "name", DuctTypes }
+                { "ductInsulation", insulations },
+                { "name", names }
             };
         }
         [MultiReturn(new string[] { "ductSystemType", "name" })]
         [IsVisibleInDynamoLibrary(true)]
         public static IDictionary AllSystemTypes([DefaultArgumentAttribute("null")] Document doc, bool fresh = true)
         {
-            List<Element> Duct = new List<Element>();
-            List<string> DuctTypes = new List<string>();
+            List<Element> systemTypes = new List<Element>();
+            List<string> names = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
             FilteredElementCollector filter = new FilteredElementCollector(Doc);
             filter.OfCategory(BuiltInCategory.OST_DuctSystem);
@@ -146,15 +145,15 @@ namespace MEP
             {
                 if (type.GetType().BaseType == typeof(Autodesk.Revit.DB.MEPSystemType))
                 {
-                    Duct.Add(type.ToDSType(true));
-                    DuctTypes.Add(type.Name);
+                    systemTypes.Add(type.ToDSType(true));
+                    names.Add(type.Name);
                 }
                 
             }
             return new Dictionary<string, object>
             {
-                { "ductSystemType", Duct },
-                { "name", DuctTypes }
+                { "ductSystemType", systemTypes },
+                { "name", names }
             };
         }
 

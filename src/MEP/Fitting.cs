@@ -33,10 +33,10 @@ namespace MEP
         [NodeCategory("Create")]
         public static List<Element> CreateUnion(Element element1 , Element element2)
         {
-            var conectors = Connectors.Closest(element1, element2);
-            var direction = Connectors.CheckDirection(conectors[0], conectors[1]);
+            var connectors = Connectors.Closest(element1, element2);
+            var direction = Connectors.CheckDirection(connectors[0], connectors[1]);
 
-            var family = new List<Element>(); 
+            var fittings = new List<Element>(); 
 
             var Doc = element1.InternalElement.Document;
             TransactionManager.Instance.EnsureInTransaction(Doc);
@@ -45,8 +45,8 @@ namespace MEP
             {
                 try
                 {
-                    var union = Doc.Create.NewUnionFitting(conectors[0], conectors[1]);
-                    family.Add(union.ToDSType(true));
+                    var union = Doc.Create.NewUnionFitting(connectors[0], connectors[1]);
+                    fittings.Add(union.ToDSType(true));
                 }
                 catch (Exception e)
                 { throw new ArgumentException(e.Message); }
@@ -56,8 +56,8 @@ namespace MEP
             {
                 try
                 {
-                    var Elbow = Doc.Create.NewElbowFitting(conectors[0], conectors[1]);
-                    family.Add(Elbow.ToDSType(true));
+                    var elbow = Doc.Create.NewElbowFitting(connectors[0], connectors[1]);
+                    fittings.Add(elbow.ToDSType(true));
                 }
                 catch (Exception e)
                 { throw new ArgumentException(e.Message); }
@@ -69,13 +69,13 @@ namespace MEP
 
             Doc.Regenerate();
 
-            return family;
+            return fittings;
         }
         [NodeCategory("Create")]
         public static List<string> CreateTransition([DefaultArgumentAttribute("null")] Document doc, Connector connectors1, Connector connectors2) 
         {
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var Value = new List<string>();
+            var result = new List<string>();
 
             try 
             {
@@ -83,18 +83,18 @@ namespace MEP
                 {
                     tx.Start();
 
-                    Autodesk.Revit.DB.FamilyInstance transition = Doc.Create.NewTransitionFitting(connectors1, connectors2);
+                    Doc.Create.NewTransitionFitting(connectors1, connectors2);
 
-                    Value.Add("Executed");
+                    result.Add("Executed");
                     tx.Commit();
                 }
             }
             catch(Exception e)
             {
-                Value.Add("None");
+                result.Add("None");
             }
 
-            return Value;
+            return result;
         }
     }
 }

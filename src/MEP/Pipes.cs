@@ -30,20 +30,19 @@ namespace MEP
         [IsVisibleInDynamoLibrary(true)]
         public static IDictionary AllPipeTypes([DefaultArgumentAttribute("null")]Document doc ,bool fresh = true)
         {
-            List<Element> Pipe = new List<Element>();
-            List<string> PipeTypes = new List<string>();
+            List<Element> pipeTypes = new List<Element>();
+            List<string> names = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var pipe = (IList<Autodesk.Revit.DB.Element>)new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType)).ToList();
-            foreach (var type in pipe)
+            var types = new FilteredElementCollector(Doc).OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeType)).ToList();
+            foreach (var type in types)
             {
-                var StructuralP = (PipeType)type;
-                Pipe.Add(StructuralP.ToDSType(true));
-                PipeTypes.Add(type.Name);
+                pipeTypes.Add(type.ToDSType(true));
+                names.Add(type.Name);
             }
             return new Dictionary<string, object>
             {
-                { "PipeTypes", Pipe },
-                { "nameTypes", PipeTypes }
+                { "PipeTypes", pipeTypes },
+                { "nameTypes", names }
             };
         }
         [IsVisibleInDynamoLibrary(true)]
@@ -52,7 +51,7 @@ namespace MEP
         public static IDictionary AddInsulation([DefaultArgumentAttribute("null")]Document doc , List<Element> elements, Element pipeInsulationType, double insulationThickness)
         {
             var Doc = elements.FirstOrDefault().InternalElement.Document;
-            var InType = Doc.GetElement(pipeInsulationType.UniqueId).Id;
+            var insulationTypeId = Doc.GetElement(pipeInsulationType.UniqueId).Id;
             insulationThickness = insulationThickness * 0.00328084;
             string result;
             try
@@ -60,8 +59,8 @@ namespace MEP
                 foreach (Element p in elements)
                 {
                     TransactionManager.Instance.EnsureInTransaction(Doc);
-                    var d = Doc.GetElement(p.UniqueId).Id;
-                    Autodesk.Revit.DB.Plumbing.PipeInsulation insulation = Autodesk.Revit.DB.Plumbing.PipeInsulation.Create(Doc, d, InType, insulationThickness);
+                    var pipeId = Doc.GetElement(p.UniqueId).Id;
+                    Autodesk.Revit.DB.Plumbing.PipeInsulation.Create(Doc, pipeId, insulationTypeId, insulationThickness);
                     TransactionManager.Instance.TransactionTaskDone();
                 }
                 result = "Executed";
@@ -78,22 +77,22 @@ namespace MEP
         }
         public static Element GetInsulation(Element Pipe)
         {
-            var PIPE = (Autodesk.Revit.DB.Plumbing.Pipe)Pipe.InternalElement;
+            var pipe = (Autodesk.Revit.DB.Plumbing.Pipe)Pipe.InternalElement;
 
-            if (PIPE == null)
+            if (pipe == null)
             {
                 throw new ArgumentNullException("Pipe");
             }
-            var status = PIPE.Document;
+            var doc = pipe.Document;
 
-            FilteredElementCollector collector = new FilteredElementCollector(status)
+            FilteredElementCollector collector = new FilteredElementCollector(doc)
                     .OfClass(typeof(Autodesk.Revit.DB.Plumbing.PipeInsulation));
 
             Element insulation = null;
 
             foreach (Autodesk.Revit.DB.Plumbing.PipeInsulation _insulation in collector)
             {
-                var hostId = _insulation.HostElementId == PIPE.Id;
+                var hostId = _insulation.HostElementId == pipe.Id;
                 if (hostId){ insulation = _insulation.ToDSType(true);}
                 }
                 return insulation;
@@ -105,11 +104,11 @@ namespace MEP
             List<Element> insulations = new List<Element>();
             List<string> insulationsname = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var pipe = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulation)).ToElements().ToList();
-            foreach (var type in pipe)
+            var elements = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulation)).ToElements().ToList();
+            foreach (var insulation in elements)
             {
-                insulations.Add(type.ToDSType(true));
-                insulationsname.Add(type.Name);
+                insulations.Add(insulation.ToDSType(true));
+                insulationsname.Add(insulation.Name);
             }
             return new Dictionary<string, object>
             {
@@ -124,8 +123,8 @@ namespace MEP
             List<Element> insulationsTypes = new List<Element>();
             List<string> insulationsTypesname = new List<string>();
             var Doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            var insula = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulationType)).ToElements().ToList();
-            foreach (var type in insula)
+            var types = new FilteredElementCollector(Doc).OfClass(typeof(PipeInsulationType)).ToElements().ToList();
+            foreach (var type in types)
             {
                 insulationsTypes.Add(type.ToDSType(true));
                 insulationsTypesname.Add(type.Name);
@@ -143,8 +142,8 @@ namespace MEP
         {
             var pipe = pipesElement.InternalElement as Autodesk.Revit.DB.Plumbing.Pipe;
             var first = FindConnector(pipe, Point);
-            ConnectorSet conectors = first.AllRefs;
-            foreach (Connector con in conectors)
+            ConnectorSet connectors = first.AllRefs;
+            foreach (Connector con in connectors)
             {
                 if (con.Owner.Id.IntegerValue != pipe.Id.IntegerValue && con.ConnectorType == Autodesk.Revit.DB.ConnectorType.End)
                 {
@@ -181,7 +180,7 @@ namespace MEP
             var filter = new FilteredElementCollector(Doc).OfClass(typeof(Segment));
             var  nominal = new List<double>();
             var inner = new List<double>();
-            var Outer = new List<double>();
+            var outer = new List<double>();
             
             foreach (var fil in filter)
             {
@@ -190,14 +189,14 @@ namespace MEP
                 {
                     nominal.Add(item.NominalDiameter);
                     inner.Add(item.InnerDiameter);
-                    Outer.Add(item.OuterDiameter);
+                    outer.Add(item.OuterDiameter);
                 }
             }
             return new Dictionary<string, object>
             {
                 {"NominalDiameter", nominal},
                 {"InnerDiameter", inner},
-                {"OuterDiameter", Outer}
+                {"OuterDiameter", outer}
             };
 
         }
