@@ -56,12 +56,12 @@ namespace Geometry
                 d2 = vertices[1].Y;
                 d3 = vertices[2].Y;
                 d4 = vertices[3].Y;
-                var z = IsEqual(d1, d2);
-                z = z && IsEqual(d2, d3);
-                z = z && IsEqual(d3, d4);
-                z = z && IsEqual(d4, d1);
+                var y = IsEqual(d1, d2);
+                y = y && IsEqual(d2, d3);
+                y = y && IsEqual(d3, d4);
+                y = y && IsEqual(d4, d1);
 
-                return (x || z || IsEqual(planarFace.FaceNormal.Z, 0));
+                return (x || y || IsEqual(planarFace.FaceNormal.Z, 0));
             }
             catch (Exception)
             {
@@ -111,9 +111,7 @@ namespace Geometry
         [IsVisibleInDynamoLibrary(false)]
         public static bool IsEqual(double d1, double d2)
         {
-            var x = Math.Abs(d1 - d2);
-
-            return (x < 0.00001);
+            return Math.Abs(d1 - d2) < List.Number.PRECISION;
         }
 
         /// <summary>
@@ -262,14 +260,14 @@ namespace Geometry
         {
             try
             {
-                List<XYZ> vertiecs = new List<XYZ>();
+                List<XYZ> vertices = new List<XYZ>();
                 var triangulations = planarFace.Triangulate().Vertices as List<XYZ>;
                 foreach (var v in triangulations)
                 {
-                    vertiecs.Add(v);
+                    vertices.Add(v);
                 }
 
-                return vertiecs;
+                return vertices;
             }
             catch (Exception)
             {
@@ -289,7 +287,7 @@ namespace Geometry
         public static Autodesk.Revit.DB.PlanarFace DistanceMinToPoint(List<PlanarFace> planarFaces, XYZ point)
         {
             PlanarFace planarFace = null;
-            var max = double.MaxValue;
+            var min = double.MaxValue;
             foreach (var p in planarFaces)
             {
                 var proj = p.Project(point);
@@ -300,12 +298,12 @@ namespace Geometry
                 }
 
                 var d = point.DistanceTo(p.Project(point).XYZPoint);
-                if (d >= max)
+                if (d >= min)
                 {
                     continue;
                 }
 
-                max = d;
+                min = d;
                 planarFace = p;
             }
 

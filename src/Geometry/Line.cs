@@ -25,10 +25,10 @@ namespace Geometry
             Autodesk.DesignScript.Geometry.Point vector2 =
                 Points.SubPoint(l2.GetEndPoint(0).ToPoint(), l2.GetEndPoint(1).ToPoint());
 
-            var width = Geometry.DotMatrix(vector1, vector2);
+            var dot = Geometry.DotMatrix(vector1, vector2);
 
             //Check for vertical 
-            return (Math.Abs(width) < 0.00001);
+            return (Math.Abs(dot) < List.Number.PRECISION);
         }
 
         /// <summary>
@@ -76,9 +76,7 @@ namespace Geometry
                 return false;
             }
 
-            var inherited = IsVertical(otherfor45, othersForPerpen[0]);
-
-            return inherited;
+            return IsVertical(otherfor45, othersForPerpen[0]);
         }
 
         /// <summary>

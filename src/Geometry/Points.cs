@@ -104,13 +104,12 @@ namespace Geometry
         /// <search>subtract, point</search>
         public static ProtoGeometry.Point SubPoint(ProtoGeometry.Point point1, ProtoGeometry.Point point2)
         {
-            var Process = point1.ToXyz();
-            var part_process = point2.ToXyz();
-            var sum_1 = Process.X - part_process.X;
-            var sum_2 = Process.Y - part_process.Y;
-            var sum_3 = Process.Z - part_process.Z;
-            var matrix = new XYZ(sum_1, sum_2, sum_3);
-            return matrix.ToPoint();
+            var first = point1.ToXyz();
+            var second = point2.ToXyz();
+            var x = first.X - second.X;
+            var y = first.Y - second.Y;
+            var z = first.Z - second.Z;
+            return new XYZ(x, y, z).ToPoint();
         }
         /// <summary>
         /// Add a point to another point.
@@ -121,13 +120,12 @@ namespace Geometry
         /// <search>add, point</search>
         public static ProtoGeometry.Point PlusPoint(ProtoGeometry.Point point1, ProtoGeometry.Point point2)
         {
-            var Process = point1.ToXyz();
-            var part_process = point2.ToXyz();
-            var sum_1 = Process.X + part_process.X;
-            var sum_2 = Process.Y + part_process.Y;
-            var sum_3 = Process.Z + part_process.Z;
-            var matrix = new XYZ(sum_1, sum_2, sum_3);
-            return matrix.ToPoint();
+            var first = point1.ToXyz();
+            var second = point2.ToXyz();
+            var x = first.X + second.X;
+            var y = first.Y + second.Y;
+            var z = first.Z + second.Z;
+            return new XYZ(x, y, z).ToPoint();
         }
         /// <summary>
         /// Sum two or more XYZ points together
@@ -146,8 +144,7 @@ namespace Geometry
                 ysum += point.Y;
                 zsum += point.Z;
             }
-            var matrix = new XYZ(xsum, ysum, zsum);
-            return matrix.ToPoint();
+            return new XYZ(xsum, ysum, zsum).ToPoint();
         }
         /// <summary>
         /// Multiplies two points together.
@@ -158,18 +155,16 @@ namespace Geometry
         /// <search>multiply,_point</search>
         public static ProtoGeometry.Point MultiplyPoint(ProtoGeometry.Point point1, ProtoGeometry.Point point2)
         {
-            var Process = point1.ToXyz();
-            var part_process = point2.ToXyz();
-            var sum_1 = Process.X * part_process.X;
-            var sum_2 = Process.Y * part_process.Y;
-            var sum_3 = Process.Z * part_process.Z;
-            var matrix = new XYZ(sum_1, sum_2, sum_3);
-            return matrix.ToPoint();
+            var first = point1.ToXyz();
+            var second = point2.ToXyz();
+            var x = first.X * second.X;
+            var y = first.Y * second.Y;
+            var z = first.Z * second.Z;
+            return new XYZ(x, y, z).ToPoint();
         }
         public static ProtoGeometry.Point Multiply(this ProtoGeometry.Point p, double d)
         {
-            var matrix = new XYZ(p.X * d, p.Y * d, p.Z * d);
-            return matrix.ToPoint();
+            return new XYZ(p.X * d, p.Y * d, p.Z * d).ToPoint();
         }
         /// <summary>
         /// Divides two points.
@@ -180,13 +175,12 @@ namespace Geometry
         /// <search>divide, point</search>
         public static ProtoGeometry.Point DivPoint(ProtoGeometry.Point point1, ProtoGeometry.Point point2)
         {
-            var Process = point1.ToXyz();
-            var part_process = point2.ToXyz();
-            var sum_1 = Process.X / part_process.X;
-            var sum_2 = Process.Y / part_process.Y;
-            var sum_3 = Process.Z / part_process.Z;
-            var matrix = new XYZ(sum_1, sum_2, sum_3);
-            return matrix.ToPoint();
+            var first = point1.ToXyz();
+            var second = point2.ToXyz();
+            var x = first.X / second.X;
+            var y = first.Y / second.Y;
+            var z = first.Z / second.Z;
+            return new XYZ(x, y, z).ToPoint();
         }
 
         /// <summary>
@@ -198,20 +192,20 @@ namespace Geometry
         public static List<ProtoGeometry.Line> Toline(IEnumerable<ProtoGeometry.Point> point) //IEnumerable为可遍历
         {
             //点集合创建多段线
-            var curves1 = PolyCurve.ByPoints(point,false);
+            var polyCurve = PolyCurve.ByPoints(point,false);
             //新建多段线转曲线数组并分解线段
-            var curves2 = curves1.Curves();
+            var segments = polyCurve.Curves();
             //新建存储转换曲线集合
-            var slist = new List<ProtoGeometry.Line>();
+            var lines = new List<ProtoGeometry.Line>();
             //遍历分解线段
-            foreach (var p in curves2)
+            foreach (var segment in segments)
             {
                 //曲线转线
-               var p2 = Curves.ToLine(p);
+               var line = Curves.ToLine(segment);
                //线集合
-               slist.Add(p2);
+               lines.Add(line);
             }
-            return slist;
+            return lines;
         }
         /// <summary>
         /// Convert points to Xyz points.
@@ -269,11 +263,11 @@ namespace Geometry
 
         public static ProtoGeometry.Point ProjectOnto(ProtoGeometry.Plane plane, ProtoGeometry.Point point)
         {
-            var planePlane = plane.ToPlane();
-            var signedDist = Geometry.SignedDistanceTo(planePlane, point.ToXyz());
+            var revitPlane = plane.ToPlane();
+            var signedDist = Geometry.SignedDistanceTo(revitPlane, point.ToXyz());
 
             var originalPoint = point.ToXyz();
-            var newPoint = originalPoint - signedDist*planePlane.Normal;
+            var newPoint = originalPoint - signedDist*revitPlane.Normal;
             return newPoint.ToPoint();
         }
         #endregion
@@ -307,11 +301,11 @@ namespace Geometry
 
         public static bool IsInner(XYZ point, List<ProtoGeometry.Line> boundary)
         {
-            var min1 = boundary.Min(m => m.StartPoint.X);
-            var max1 = boundary.Max(m => m.StartPoint.X);
-            var min2 = boundary.Min(m => m.StartPoint.Y);
-            var max2 = boundary.Max(m => m.StartPoint.Y);
-            if (point.X > min1 && point.X < max1 && point.Y > min2 && point.Y < max2)
+            var minX = boundary.Min(m => m.StartPoint.X);
+            var maxX = boundary.Max(m => m.StartPoint.X);
+            var minY = boundary.Min(m => m.StartPoint.Y);
+            var maxY = boundary.Max(m => m.StartPoint.Y);
+            if (point.X > minX && point.X < maxX && point.Y > minY && point.Y < maxY)
             {
                 return true;
             }
@@ -337,10 +331,8 @@ namespace Geometry
         public static ProtoGeometry.Point Move(this ProtoGeometry.Point point, ProtoGeometry.Vector vector, double len)
         {
             var p = point.ToXyz();
-            var vector1 = vector.ToXyz();
-            var temp = vector1.Multiply(len);
-            var temp2 = new XYZ(p.X + temp.X, p.Y + temp.Y, p.Z + temp.Z);
-            return temp2.ToPoint();
+            var offset = vector.ToXyz().Multiply(len);
+            return new XYZ(p.X + offset.X, p.Y + offset.Y, p.Z + offset.Z).ToPoint();
         }
         /// <summary>
         /// Get max point form point list.
@@ -350,19 +342,19 @@ namespace Geometry
         /// <search>maxpoint</search>
         public static ProtoGeometry.Point MaxPoint(List<ProtoGeometry.Point> points)
         {
-            var xl = new List<double>();
-            var xy = new List<double>();
-            var xz = new List<double>();
+            var xs = new List<double>();
+            var ys = new List<double>();
+            var zs = new List<double>();
             foreach (var p in points)
             {
-                xl.Add(p.X);
-                xy.Add(p.Y);
-                xz.Add(p.Z);
+                xs.Add(p.X);
+                ys.Add(p.Y);
+                zs.Add(p.Z);
             }
-            Sortlist(xl);
-            Sortlist(xy);
-            Sortlist(xz);
-            return ProtoGeometry.Point.ByCoordinates(xl.Last(), xy.Last(), xz.Last());
+            Sortlist(xs);
+            Sortlist(ys);
+            Sortlist(zs);
+            return ProtoGeometry.Point.ByCoordinates(xs.Last(), ys.Last(), zs.Last());
         }
         /// <summary>
         /// Get min point form point list.
@@ -372,32 +364,32 @@ namespace Geometry
         /// <search>minpoint</search>
         public static ProtoGeometry.Point Minpoint(List<ProtoGeometry.Point> points)
         {
-            var xl = new List<double>();
-            var xy = new List<double>();
-            var xz = new List<double>();
+            var xs = new List<double>();
+            var ys = new List<double>();
+            var zs = new List<double>();
             foreach (var p in points)
             {
-                xl.Add(p.X);
-                xy.Add(p.Y);
-                xz.Add(p.Z);
+                xs.Add(p.X);
+                ys.Add(p.Y);
+                zs.Add(p.Z);
             }
-            Sortlist(xl);
-            Sortlist(xy);
-            Sortlist(xz);
-            return ProtoGeometry.Point.ByCoordinates(xl.First(), xy.First(), xz.First());
+            Sortlist(xs);
+            Sortlist(ys);
+            Sortlist(zs);
+            return ProtoGeometry.Point.ByCoordinates(xs.First(), ys.First(), zs.First());
         }
 
-        internal static void Sortlist(List<double> Xyzs)
+        internal static void Sortlist(List<double> values)
         {
-            for (int i = 0; i < Xyzs.Count; i++)
+            for (int i = 0; i < values.Count; i++)
             {
-                for (int j = 0; j < Xyzs.Count; j++)
+                for (int j = 0; j < values.Count; j++)
                 {
-                    if (Xyzs[i] < Xyzs[j])
+                    if (values[i] < values[j])
                     {
-                        var num = Xyzs[i];
-                        Xyzs[i] = Xyzs[j];
-                        Xyzs[j] = num;
+                        var num = values[i];
+                        values[i] = values[j];
+                        values[j] = num;
                     }
                 }
             }
@@ -412,19 +404,19 @@ namespace Geometry
         public static ProtoGeometry.Point ClosestPointTo(ProtoGeometry.Point point, List<ProtoGeometry.Point> points)
         {
             XYZ target = point.ToXyz();
-            XYZ nowminpoint = null;
-            double miss = double.MaxValue;
+            XYZ closest = null;
+            double minDistance = double.MaxValue;
             foreach (ProtoGeometry.Point p in points)
             {
-                XYZ now = p.ToXyz();
-                double dis = now.DistanceTo(target);
-                if (dis < miss)
+                XYZ current = p.ToXyz();
+                double distance = current.DistanceTo(target);
+                if (distance < minDistance)
                 {
-                    nowminpoint = now;
-                    miss = dis;
+                    closest = current;
+                    minDistance = distance;
                 }
             }
-            return nowminpoint.ToPoint();
+            return closest.ToPoint();
         }
         #endregion
     }
