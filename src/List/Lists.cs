@@ -21,18 +21,18 @@ namespace List
         [MultiReturn(new[] { "Title", "Lower", "Upper" })]
         public static System.Collections.IDictionary ChangeCase(string str)
         {
-            TextInfo myTI = CultureInfo.CurrentCulture.TextInfo;
+            TextInfo textInfo = CultureInfo.CurrentCulture.TextInfo;
             return new Dictionary<string, object>
             {
-                { "Title" , myTI.ToTitleCase(str) },
-                { "Lower" , myTI.ToLower(str) },
-                { "Upper" , myTI.ToUpper(str) }
+                { "Title" , textInfo.ToTitleCase(str) },
+                { "Lower" , textInfo.ToLower(str) },
+                { "Upper" , textInfo.ToUpper(str) }
             };
         }
         public static string ToTitle(string str)
         {
-            TextInfo myTI = CultureInfo.CurrentCulture.TextInfo;
-            return myTI.ToTitleCase(str.ToString());
+            TextInfo textInfo = CultureInfo.CurrentCulture.TextInfo;
+            return textInfo.ToTitleCase(str.ToString());
         }
 
         public static string ToUpper(Object str)
@@ -43,8 +43,8 @@ namespace List
                 return NullStr;
             }
 
-            TextInfo myTI = CultureInfo.CurrentCulture.TextInfo;
-            return myTI.ToUpper(str.ToString());
+            TextInfo textInfo = CultureInfo.CurrentCulture.TextInfo;
+            return textInfo.ToUpper(str.ToString());
         }
 
         public static string ToLower(Object str)
@@ -55,8 +55,8 @@ namespace List
                 return NullStr;
             }
 
-            TextInfo myTI = CultureInfo.CurrentCulture.TextInfo;
-            return myTI.ToLower(str.ToString());
+            TextInfo textInfo = CultureInfo.CurrentCulture.TextInfo;
+            return textInfo.ToLower(str.ToString());
         }
 
 
@@ -80,17 +80,17 @@ namespace List
 
         public static string ConvertHexToString(Byte[] Bytes, string Separator)
         {
-            System.Text.StringBuilder HexString = new System.Text.StringBuilder(1000);
+            System.Text.StringBuilder hex = new System.Text.StringBuilder(1000);
 
             for (int i = Bytes.GetLowerBound(0); i <= Bytes.GetUpperBound(0); i++)
             {
                 if (i != Bytes.GetLowerBound(0))
-                    HexString.Append(Separator);
+                    hex.Append(Separator);
 
-                HexString.Append(Bytes[i].ToString("X2"));
+                hex.Append(Bytes[i].ToString("X2"));
             }
 
-            return HexString.ToString();
+            return hex.ToString();
         }
 
         public static byte[] ConvertStringToHex(string HexString)
@@ -98,14 +98,14 @@ namespace List
             if (HexString.Length % 2 == 1)
                 throw new Exception("The binary key cannot have an odd number of digits");
 
-            byte[] ReturnBytes = new byte[HexString.Length >> 1];
+            byte[] bytes = new byte[HexString.Length >> 1];
 
             for (int i = 0; i < HexString.Length >> 1; i++)
             {
-                ReturnBytes[i] = (byte)((GetHexVal(HexString[i << 1]) << 4) + (GetHexVal(HexString[(i << 1) + 1])));
+                bytes[i] = (byte)((GetHexVal(HexString[i << 1]) << 4) + (GetHexVal(HexString[(i << 1) + 1])));
             }
 
-            return ReturnBytes;
+            return bytes;
         }
 
         public static int GetHexVal(char hex)
@@ -150,33 +150,32 @@ namespace List
         public static IEnumerable<string> NumberInString(string str)
         {
 
-            List<double> Number = new List<double>();
-            string Numbers = string.Empty;
-            var Split = new string[] { "." };
+            List<double> numbers = new List<double>();
+            string digits = string.Empty;
             //For all the numbers in a string, push the numbers not the words to a list and convert to double and return.
 
             for (int i = 0; i < str.Length; ++i)
             {
-                Numbers += Char.IsDigit(str[i]) ? str[i] : ' ';
+                digits += Char.IsDigit(str[i]) ? str[i] : ' ';
             }
-            foreach (string Digits in Numbers.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string run in digits.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                int intG;
-                if (int.TryParse(Digits, out intG))
+                int integer;
+                if (int.TryParse(run, out integer))
                 {
-                    Number.Add(intG);
+                    numbers.Add(integer);
                 }
                 else
                 {
-                    double Internal;
-                    if (double.TryParse(Digits, out Internal))
+                    double number;
+                    if (double.TryParse(run, out number))
                     {
-                        Number.Add(Internal);
+                        numbers.Add(number);
                     }
                 }
             }
 
-            return Number.Select(x => x.ToString(CultureInfo.InvariantCulture));
+            return numbers.Select(x => x.ToString(CultureInfo.InvariantCulture));
 
         }
 
@@ -184,7 +183,7 @@ namespace List
         public static IEnumerable<string> NumberInStrings(string str)
         {
 
-            List<double> Number = new List<double>();
+            List<double> numbers = new List<double>();
 
             int pos = -1;
             //Invalid position
@@ -196,16 +195,16 @@ namespace List
                 }
                 else if (pos >= 0 && !char.IsDigit(str[i])) //Any subsequent digit and numbers
                 {
-                    Number.Add(double.Parse(str.Substring(pos, i - pos)));
+                    numbers.Add(double.Parse(str.Substring(pos, i - pos)));
                     pos = -1;
                 }
             }
 
             if (pos >= 0)
-                Number.Add(double.Parse(str.Substring(pos, str.Length - pos)));
+                numbers.Add(double.Parse(str.Substring(pos, str.Length - pos)));
 
 
-            return Number.Select(x => x.ToString(CultureInfo.InvariantCulture));
+            return numbers.Select(x => x.ToString(CultureInfo.InvariantCulture));
 
 
 
