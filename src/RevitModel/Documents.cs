@@ -20,8 +20,7 @@ namespace RevitModel
         [NodeCategory("Query")]
         public static Autodesk.Revit.DB.Document Current()
         {
-            var currentDoc = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument;
-            return currentDoc;
+            return RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument;
         }
 
         ////////////////////////////////////////////////////////////////////////////
@@ -54,8 +53,8 @@ namespace RevitModel
         public static IEnumerable<Revit.Elements.Element> ElementIndocument([DefaultArgument("null")] Document doc)
         { 
             var _doc = doc == null ? Current() : doc;
-            List<Autodesk.Revit.DB.Element> m =  new List<Autodesk.Revit.DB.Element>(new FilteredElementCollector(_doc).WhereElementIsNotElementType().ToElements());
-            return m.Select(x => x.ToDSType(true));
+            List<Autodesk.Revit.DB.Element> elements =  new List<Autodesk.Revit.DB.Element>(new FilteredElementCollector(_doc).WhereElementIsNotElementType().ToElements());
+            return elements.Select(x => x.ToDSType(true));
         }
 
         ////////////////////////////////////////////////////////////////////////////
@@ -64,14 +63,14 @@ namespace RevitModel
         {
             Document document = doc == null ? DocumentManager.Instance.CurrentDBDocument : doc;
             
-            System.Collections.IList BC = new List<BuiltInCategory>();
+            System.Collections.IList categories = new List<BuiltInCategory>();
 
             foreach (Autodesk.Revit.DB.Category c in document.Settings.Categories)
             {
                 BuiltInCategory cat = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), c.Id.ToString());
-                BC.Add(cat);
+                categories.Add(cat);
             }
-           return BC;            
+           return categories;            
         }
 
             ////////////////////////////////////////////////////////////////////////////

@@ -46,26 +46,24 @@ namespace RevitModel
         public static Dictionary<string, Object> GetLinkInstance([DefaultArgument("null")] Autodesk.Revit.DB.Document doc, bool fresh = true)
         {
             Document _doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
-            List<Revit.Elements.Element> TypeCollector = new List<Revit.Elements.Element>();
-            List<Revit.Elements.Element> InstanceCollector = new List<Revit.Elements.Element>();
+            List<Revit.Elements.Element> types = new List<Revit.Elements.Element>();
+            List<Revit.Elements.Element> instances = new List<Revit.Elements.Element>();
             List<string> LinkedName = new List<string>();
 
-            IList<Autodesk.Revit.DB.Element> LinkedList = new FilteredElementCollector(_doc).OfCategory(Autodesk.Revit.DB.BuiltInCategory.OST_RvtLinks)
+            IList<Autodesk.Revit.DB.Element> links = new FilteredElementCollector(_doc).OfCategory(Autodesk.Revit.DB.BuiltInCategory.OST_RvtLinks)
                                                                           .WhereElementIsNotElementType()
                                                                           .ToElements();
-            foreach (Autodesk.Revit.DB.Element e in LinkedList)
+            foreach (Autodesk.Revit.DB.Element e in links)
             {
-                InstanceCollector.Add(e.ToDSType(true));
-                TypeCollector.Add(_doc.GetElement(e.GetTypeId()).ToDSType(true));
+                instances.Add(e.ToDSType(true));
+                types.Add(_doc.GetElement(e.GetTypeId()).ToDSType(true));
                 LinkedName.Add(_doc.GetElement(e.GetTypeId()).ToDSType(true).Name);
             }
-            var DictObj = new Dictionary<string, Object>() {
-                {"Revitlinkinstance", InstanceCollector},
-                {"Revitlinktype", TypeCollector },
+            return new Dictionary<string, Object>() {
+                {"Revitlinkinstance", instances},
+                {"Revitlinktype", types },
                 {"LinkedName",LinkedName }
             };
-
-            return DictObj;
         }
 
         /// <summary>
@@ -78,9 +76,9 @@ namespace RevitModel
 
             Document doc = RevitLinkInstance.InternalElement.Document;
 
-            Revit.Elements.Element MEPLink = Element.GetType(doc, RevitLinkInstance);
-            ElementId MEPLinkTypeId = DynaMEP.Systems.Convert.ToRevitType(MEPLink).Id;
-            return RevitLinkType.IsLoaded(doc, MEPLinkTypeId);
+            Revit.Elements.Element linkType = Element.GetType(doc, RevitLinkInstance);
+            ElementId linkTypeId = DynaMEP.Systems.Convert.ToRevitType(linkType).Id;
+            return RevitLinkType.IsLoaded(doc, linkTypeId);
 
         }
 
@@ -95,21 +93,21 @@ namespace RevitModel
             {
                 Document doc = RevitLinkInstance.InternalElement.Document;
 
-                RevitLinkInstance MEPLink =
+                RevitLinkInstance link =
                     (RevitLinkInstance)DynaMEP.Systems.Convert.ToRevitType(RevitLinkInstance);
-                RevitLinkType MEPLinkType =
-                    (RevitLinkType)doc.GetElement(MEPLink.GetTypeId());
+                RevitLinkType linkType =
+                    (RevitLinkType)doc.GetElement(link.GetTypeId());
 
                 if (doc.IsWorkshared)
                 {
-                    MEPLinkType.UnloadLocally(null);
+                    linkType.UnloadLocally(null);
                 }
                 else
                 {
-                    MEPLinkType.Unload(null);
+                    linkType.Unload(null);
                 }
 
-                return MEPLinkType.ToDSType(true);
+                return linkType.ToDSType(true);
 
             }
             catch (Exception)
@@ -139,38 +137,38 @@ namespace RevitModel
             Document _doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
             TransactionManager.Instance.EnsureInTransaction(_doc);
 
-            ModelPath rvtLink = ModelPathUtils.ConvertUserVisiblePathToModelPath(path);
+            ModelPath linkPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(path);
             var opt = new RevitLinkOptions(true);
-            var LoadLink = RevitLinkType.Create(_doc, rvtLink, opt);
+            var linkType = RevitLinkType.Create(_doc, linkPath, opt);
 
             if (linkoptions == "null")
             {
 
-                link = RevitLinkInstance.Create(_doc, LoadLink.ElementId);
+                link = RevitLinkInstance.Create(_doc, linkType.ElementId);
 
             }
             if (linkoptions == "-1")
             {
 
-                link = RevitLinkInstance.Create(_doc, LoadLink.ElementId, ImportPlacement.Origin);
+                link = RevitLinkInstance.Create(_doc, linkType.ElementId, ImportPlacement.Origin);
                 link.Pinned = pin;
             }
 
             if (linkoptions == "0")
             {
-                link = RevitLinkInstance.Create(_doc, LoadLink.ElementId, ImportPlacement.Shared);
+                link = RevitLinkInstance.Create(_doc, linkType.ElementId, ImportPlacement.Shared);
                 link.Pinned = pin;
             }
 
             if (linkoptions == "1")
             {
-                link = RevitLinkInstance.Create(_doc, LoadLink.ElementId, ImportPlacement.Centered);
+                link = RevitLinkInstance.Create(_doc, linkType.ElementId, ImportPlacement.Centered);
                 link.Pinned = pin;
             }
 
             if (linkoptions == "2")
             {
-                link = RevitLinkInstance.Create(_doc, LoadLink.ElementId, ImportPlacement.Site);
+                link = RevitLinkInstance.Create(_doc, linkType.ElementId, ImportPlacement.Site);
                 link.Pinned = pin;
             }
             TransactionManager.Instance.TransactionTaskDone();
@@ -190,10 +188,10 @@ namespace RevitModel
             {
                 Document doc = RevitLinkInstance.InternalElement.Document;
 
-                Autodesk.Revit.DB.RevitLinkInstance transform = (Autodesk.Revit.DB.RevitLinkInstance)RevitLinkInstance.InternalElement;
+                Autodesk.Revit.DB.RevitLinkInstance link = (Autodesk.Revit.DB.RevitLinkInstance)RevitLinkInstance.InternalElement;
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                transform.Pinned = false;
-                transform.MoveBasePointToHostBasePoint(true);
+                link.Pinned = false;
+                link.MoveBasePointToHostBasePoint(true);
                 TransactionManager.Instance.ForceCloseTransaction();
                 return "true";
             }
@@ -215,10 +213,10 @@ namespace RevitModel
             {
                 Document doc = RevitLinkInstance.InternalElement.Document;
 
-                Autodesk.Revit.DB.RevitLinkInstance transform = (Autodesk.Revit.DB.RevitLinkInstance)RevitLinkInstance.InternalElement;
+                Autodesk.Revit.DB.RevitLinkInstance link = (Autodesk.Revit.DB.RevitLinkInstance)RevitLinkInstance.InternalElement;
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                transform.Pinned = false;
-                transform.MoveOriginToHostOrigin(true);
+                link.Pinned = false;
+                link.MoveOriginToHostOrigin(true);
                 TransactionManager.Instance.ForceCloseTransaction();
                 return "true";
             }
@@ -238,10 +236,10 @@ namespace RevitModel
         {
             var instance = linkedDocInstance.InternalElement as RevitLinkInstance;
 
-            Transform _transform = instance.GetTransform();
-            if (_transform.AlmostEqual(Transform.Identity) == false)
+            Transform transform = instance.GetTransform();
+            if (transform.AlmostEqual(Transform.Identity) == false)
             {
-                return _transform.Inverse;
+                return transform.Inverse;
             }
             return Transform.Identity;
         }
@@ -265,8 +263,7 @@ namespace RevitModel
         /// <returns></returns>
         public static CoordinateSystem GetCoordinateSystem(Transform transform)
         {
-            var _CoordinateSystem = CoordinateSystem.ByOriginVectors(transform.Origin.ToPoint(), transform.BasisX.ToVector(), transform.BasisY.ToVector(), transform.BasisZ.ToVector());
-            return _CoordinateSystem;
+            return CoordinateSystem.ByOriginVectors(transform.Origin.ToPoint(), transform.BasisX.ToVector(), transform.BasisY.ToVector(), transform.BasisZ.ToVector());
 
         }
 
@@ -282,12 +279,12 @@ namespace RevitModel
             {
                 Document doc = revitlinkinstance.InternalElement.Document;
 
-                var _instance = revitlinkinstance.InternalElement as RevitLinkInstance;
+                var instance = revitlinkinstance.InternalElement as RevitLinkInstance;
 
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                var _mo = _instance?.Location.Move(point.ToXyz()) ?? false;
+                var moved = instance?.Location.Move(point.ToXyz()) ?? false;
                 TransactionManager.Instance.TransactionTaskDone();
-                return _mo;
+                return moved;
             }
             catch (Exception)
             {

@@ -28,9 +28,9 @@ namespace RevitModel
         {
             Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
             double angle = Angle(textnote);
-            Autodesk.Revit.DB.TextNote Textnote = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
+            Autodesk.Revit.DB.TextNote note = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
             TransactionManager.Instance.EnsureInTransaction(doc);
-            if (Textnote is null)
+            if (note is null)
             {
                 throw new System.ArgumentNullException(nameof(textnote));
             }
@@ -117,32 +117,31 @@ namespace RevitModel
         public static Revit.Elements.Element Rotate(this Revit.Elements.Element textnote, double? angle)
         {
             Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
-            Autodesk.Revit.DB.TextNote Textnote = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
+            Autodesk.Revit.DB.TextNote note = (Autodesk.Revit.DB.TextNote)textnote.InternalElement;
             TransactionManager.Instance.EnsureInTransaction(doc);
-            if (Textnote is null)
+            if (note is null)
             {
                 throw new System.ArgumentNullException(nameof(textnote));
             }
-            BoundingBoxXYZ bb = Textnote.get_BoundingBox(null);
+            BoundingBoxXYZ bb = note.get_BoundingBox(null);
             if (bb is null)
             {
-                ElementId viewId = Textnote.OwnerViewId;
+                ElementId viewId = note.OwnerViewId;
                 View ownerView = (View)doc.GetElement(viewId);
                 bb = textnote.InternalElement.get_BoundingBox(ownerView);
             }
             XYZ center = (bb.Min + bb.Max) / 2;
             XYZ center2 = new XYZ (center.X, center.Y, center.Z + 200);
             Line axis = Autodesk.Revit.DB.Line.CreateBound(center, center2);
-            double? radangle = angle * Math.PI;
-            double? radang = radangle / 180;
-            ElementTransformUtils.RotateElement(doc, Textnote.Id, axis, (double)radang);
+            double? radians = angle * Math.PI / 180;
+            ElementTransformUtils.RotateElement(doc, note.Id, axis, (double)radians);
             TransactionManager.Instance.TransactionTaskDone();
             return textnote;
         }
         
         public static Revit.Elements.Element Copy(Revit.Elements.Element textnote, Revit.Elements.Element view, bool copyleader = false)
         {
-            View _doc = view.InternalElement as View;
+            View targetView = view.InternalElement as View;
             Document doc = DocumentManager.Instance.CurrentDBDocument;
             try
             {
@@ -154,23 +153,23 @@ namespace RevitModel
                 options.VerticalAlignment = TextNote.VerticalAlignment;
                 string str = TextNote.Text;
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                Autodesk.Revit.DB.TextNote textnot = Autodesk.Revit.DB.TextNote.Create(doc, _doc.Id, coord, str, options);
+                Autodesk.Revit.DB.TextNote copy = Autodesk.Revit.DB.TextNote.Create(doc, targetView.Id, coord, str, options);
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                BoundingBoxXYZ bb = textnot.get_BoundingBox(null);
+                BoundingBoxXYZ bb = copy.get_BoundingBox(null);
                 if (bb is null)
                 {
-                    ElementId viewId = textnot.OwnerViewId;
-                    _doc = (View)doc.GetElement(viewId);
-                    bb = textnot.get_BoundingBox(_doc);
+                    ElementId viewId = copy.OwnerViewId;
+                    targetView = (View)doc.GetElement(viewId);
+                    bb = copy.get_BoundingBox(targetView);
                 }
                 XYZ center = (bb.Min + bb.Max) / 2;
                 XYZ center2 = new XYZ(center.X, center.Y, center.Z + 200);
                 Line axis = Autodesk.Revit.DB.Line.CreateBound(center, center2);
                 double angle = Angle(textnote);
-                ElementTransformUtils.RotateElement(doc, textnot.Id, axis, angle * Math.PI/180);
-                textnot.Coord = TextNote.Coord;
+                ElementTransformUtils.RotateElement(doc, copy.Id, axis, angle * Math.PI/180);
+                copy.Coord = TextNote.Coord;
                 TransactionManager.Instance.TransactionTaskDone();
                 if (copyleader)
                 {
@@ -180,27 +179,27 @@ namespace RevitModel
                         XYZ anchor = leader.Anchor;
                         XYZ elbow = leader.Elbow;
                         XYZ end = leader.End;
-                        string str2 = leader.LeaderShape.ToString();
-                        if (str2 == "Straight" || str2 == "Kinked" )
+                        string shape = leader.LeaderShape.ToString();
+                        if (shape == "Straight" || shape == "Kinked" )
                         {
                             var lType = TextNoteLeaderTypes.TNLT_STRAIGHT_L;
                             TransactionManager.Instance.EnsureInTransaction(doc);
-                            Autodesk.Revit.DB.Leader leader2_1 = textnot.AddLeader(lType);
-                            leader2_1.End = new XYZ(end.X, end.Y, end.Z);
-                            leader2_1.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                            Autodesk.Revit.DB.Leader newLeader = copy.AddLeader(lType);
+                            newLeader.End = new XYZ(end.X, end.Y, end.Z);
+                            newLeader.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
                         }
-                        if (str2 == "Arc")
+                        if (shape == "Arc")
                         {
                             var lType = TextNoteLeaderTypes.TNLT_ARC_L;
                             TransactionManager.Instance.EnsureInTransaction(doc);
-                            Autodesk.Revit.DB.Leader leader2_2 = textnot.AddLeader(lType);
-                            leader2_2.End = new XYZ(end.X, end.Y, end.Z);
-                            leader2_2.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                            Autodesk.Revit.DB.Leader newLeader = copy.AddLeader(lType);
+                            newLeader.End = new XYZ(end.X, end.Y, end.Z);
+                            newLeader.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
                             TransactionManager.Instance.TransactionTaskDone();
                         }
                     }
                 }
-                return textnot.ToDSType(true);
+                return copy.ToDSType(true);
                 
             }
             catch (Exception e)
@@ -211,9 +210,9 @@ namespace RevitModel
         
         public static Revit.Elements.Element SetText(Revit.Elements.Element Textnote, string Value)
         {
-            Autodesk.Revit.DB.Document dm = DocumentManager.Instance.CurrentDBDocument;
+            Autodesk.Revit.DB.Document doc = DocumentManager.Instance.CurrentDBDocument;
             Autodesk.Revit.DB.TextNote textnote = Textnote.InternalElement as Autodesk.Revit.DB.TextNote;
-            TransactionManager.Instance.EnsureInTransaction(dm);
+            TransactionManager.Instance.EnsureInTransaction(doc);
             textnote.Text = Value;
             TransactionManager.Instance.TransactionTaskDone();
             return textnote.ToDSType(true);
@@ -250,9 +249,9 @@ namespace RevitModel
             {
                 var lType = TextNoteLeaderTypes.TNLT_STRAIGHT_L;
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                Autodesk.Revit.DB.Leader leader2_1 = TNote.AddLeader(lType);
-                leader2_1.End = new XYZ(end.X, end.Y, end.Z);
-                leader2_1.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                Autodesk.Revit.DB.Leader newLeader = TNote.AddLeader(lType);
+                newLeader.End = new XYZ(end.X, end.Y, end.Z);
+                newLeader.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
                 return TNote.ToDSType(true);
@@ -273,9 +272,9 @@ namespace RevitModel
             {
                 var lType = TextNoteLeaderTypes.TNLT_ARC_L;
                 TransactionManager.Instance.EnsureInTransaction(doc);
-                Autodesk.Revit.DB.Leader leader2_1 = TNote.AddLeader(lType);
-                leader2_1.End = new XYZ(end.X, end.Y, end.Z);
-                leader2_1.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                Autodesk.Revit.DB.Leader newLeader = TNote.AddLeader(lType);
+                newLeader.End = new XYZ(end.X, end.Y, end.Z);
+                newLeader.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
                 TransactionManager.Instance.TransactionTaskDone();
                 TransactionManager.Instance.ForceCloseTransaction();
                 return TNote.ToDSType(true);

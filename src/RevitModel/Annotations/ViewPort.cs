@@ -102,8 +102,8 @@ namespace RevitModel
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
             Autodesk.Revit.DB.Document doc = vport?.Document;
-            ElementId views = vport.ViewId;
-            View view = doc.GetElement(views) as View;
+            ElementId viewId = vport.ViewId;
+            View view = doc.GetElement(viewId) as View;
             return view.Scale;
         }
         
@@ -111,16 +111,15 @@ namespace RevitModel
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
             Autodesk.Revit.DB.Document doc = vport.Document;
-            ElementId views = vport.ViewId;
-            View view = doc.GetElement(views) as View;
+            ElementId viewId = vport.ViewId;
+            View view = doc.GetElement(viewId) as View;
             return view.ToDSType(true);
         }
 
         public static Point Location(Revit.Elements.Element viewport)
         {
             Autodesk.Revit.DB.Viewport vport = viewport.InternalElement as Autodesk.Revit.DB.Viewport;
-            var inbox = vport.GetBoxCenter();
-            return inbox.ToPoint(true);
+            return vport.GetBoxCenter().ToPoint(true);
         }
     
         public static Autodesk.Revit.DB.Viewport SetLocation(Revit.Elements.Element viewport, Point location)
