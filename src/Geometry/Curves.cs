@@ -31,18 +31,18 @@ namespace Geometry
         [MultiReturn(new[] { "Segments", "Vertex" })]
         public static Dictionary<string, Object> DeconstructPolyCurve(PolyCurve polycurve)
         {
-            Curve[] Seg = polycurve.Curves();
+            Curve[] segments = polycurve.Curves();
 
-            List<Point> P = new List<Point>();
-            foreach (var point in Seg)
+            List<Point> vertices = new List<Point>();
+            foreach (var segment in segments)
             {
-                P.Add(point.StartPoint);
+                vertices.Add(segment.StartPoint);
             }
 
             return new Dictionary<string, object>
             {
-                {"Segments", Seg},
-                {"Vertex" , P}
+                {"Segments", segments},
+                {"Vertex" , vertices}
             };
         }
 
@@ -57,7 +57,7 @@ namespace Geometry
             var Crossmatrix = Geometry.CrossMatrix(Xvector, Yvector);
 
             double a = Geometry.DotMatrix(Crossmatrix, CDir);
-            if (Math.Abs(a) < 0.00001)
+            if (Math.Abs(a) < List.Number.PRECISION)
             {
 
                 return true;
@@ -114,7 +114,7 @@ namespace Geometry
 
             Point AB = Points.SubPoint(B1, A1);
 
-            Point POINT = null;
+            Point intersection = null;
 
             double t = ((B.X * AB.Y) - (B.Y * AB.X)) / ((B.X * A.Y) - (B.Y * A.X));
             if (!Double.IsInfinity(t))
@@ -122,11 +122,10 @@ namespace Geometry
 
                 double tx = A1.X + t * A.X;
                 double ty = A1.Y + t * A.Y;
-                Point ptxy = Point.ByCoordinates(tx, ty, 0);
-                POINT = ptxy;
+                intersection = Point.ByCoordinates(tx, ty, 0);
 
             }
-            return POINT;
+            return intersection;
         }
 
         public static Point Normal(Curve Curve)
@@ -139,9 +138,9 @@ namespace Geometry
             XYZ subtractPoints = vector2 - vector1;
 
             // Cross product
-            XYZ XYZ = subtractPoints.CrossProduct(XYZ.BasisZ).Normalize();
+            XYZ normal = subtractPoints.CrossProduct(XYZ.BasisZ).Normalize();
 
-            return XYZ.ToPoint();
+            return normal.ToPoint();
         }
 
         public static IEnumerable<Curve> SortCurves(IList<Curve> curves)

@@ -19,8 +19,7 @@ namespace Geometry
         /// <search>negate</search>
         public static ProtoGeometry.Vector Negate(ProtoGeometry.Vector vector)
         {
-            var x = vector.ToXyz();
-            return x.Negate().ToVector();
+            return vector.ToXyz().Negate().ToVector();
         }
         /// <summary>
         /// Multiplies the vector with a number.
@@ -194,9 +193,9 @@ namespace Geometry
         /// <search>AngleTo</search>
         public static bool IsAlmostEqualTo(ProtoGeometry.Vector vector, ProtoGeometry.Vector other)
         {
-            double distance = 0.00001;
-            if (Math.Abs(vector.X - other.X) < distance && Math.Abs(vector.Y - other.Y) < distance &&
-                Math.Abs(vector.Z - other.Z) < distance)
+            double tolerance = List.Number.PRECISION;
+            if (Math.Abs(vector.X - other.X) < tolerance && Math.Abs(vector.Y - other.Y) < tolerance &&
+                Math.Abs(vector.Z - other.Z) < tolerance)
             {
                 return true;
             }
