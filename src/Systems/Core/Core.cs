@@ -30,14 +30,14 @@ namespace Systems
         [MultiReturn(new[] { "FamilyTemPlatePath", "CurrentUserAddinsLocation", "PointCloudsRootPath", "DefaultProjectTemplate", "DefaultViewDiscipline" })]
         public static IDictionary RevitPathInfo()
         {
-            Autodesk.Revit.ApplicationServices.Application a = DocumentManager.Instance.CurrentDBDocument.Application;
+            Autodesk.Revit.ApplicationServices.Application app = DocumentManager.Instance.CurrentDBDocument.Application;
             return new Dictionary<string, object>
             {
-                {"FamilyTemPlatePath",a.FamilyTemplatePath },
-                {"CurrentUserAddinsLocation",a.CurrentUserAddinsLocation},
-                {"PointCloudsRootPath",a.PointCloudsRootPath},
-                {"DefaultProjectTemplate",a.DefaultProjectTemplate },
-                {"DefaultViewDiscipline",a.DefaultViewDiscipline }
+                {"FamilyTemPlatePath",app.FamilyTemplatePath },
+                {"CurrentUserAddinsLocation",app.CurrentUserAddinsLocation},
+                {"PointCloudsRootPath",app.PointCloudsRootPath},
+                {"DefaultProjectTemplate",app.DefaultProjectTemplate },
+                {"DefaultViewDiscipline",app.DefaultViewDiscipline }
             };
         }
         [MultiReturn(new[] { "FullVersion", "VersionName", "VersionBuild", "Language" })]
@@ -76,9 +76,9 @@ namespace Systems
         [MultiReturn(new[] { "VersionDynamo", "FlatForm" })]
         public static IDictionary DynamoInfo()
         {
-            Assembly thisAssembly = Assembly.Load("DynamoCore");
+            Assembly dynamoCore = Assembly.Load("DynamoCore");
 
-            string versionLong = thisAssembly.GetName().Version.ToString();
+            string versionLong = dynamoCore.GetName().Version.ToString();
             string flat = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
             return new Dictionary<string, object>
             {
@@ -89,8 +89,8 @@ namespace Systems
 
         public static string UserName()
         {
-            Autodesk.Revit.ApplicationServices.Application a = DocumentManager.Instance.CurrentUIApplication.Application;
-            return a.Username;
+            Autodesk.Revit.ApplicationServices.Application app = DocumentManager.Instance.CurrentUIApplication.Application;
+            return app.Username;
         }
         [NodeCategory("Actions")]
         public static object ClipBoardTo(IList element)
@@ -171,7 +171,7 @@ namespace Systems
         {
             List<string> a = new List<string>();
 
-            Assembly assembly = Assembly.LoadFrom($"{dll}");
+            Assembly assembly = Assembly.LoadFrom(dll);
             Type[] types = assembly.GetTypes();
             foreach (var type in types)
             {
@@ -209,12 +209,8 @@ namespace Systems
         }
         public static string[] GetImagesPath(string folderName)
         {
-            DirectoryInfo map = new DirectoryInfo(@folderName);
-            FileInfo[] f = map.GetFiles();
             string[] ext = new string[] { "jpg", "jpeg", "png", "gif", "tiff", "bmp", "svg" };
-            var images = GetFilesFrom(folderName, ext, false);
-
-            return images;
+            return GetFilesFrom(folderName, ext, false);
         }
         public static  string[] GetFilesFrom(string searchFolder, string[] filters, bool isRecursive)
         {
