@@ -24,19 +24,11 @@ namespace Geometry
             XYZ vector1 = Point1.ToXyz();
             XYZ vector2 = Point2.ToXyz();
 
-            double v1 = vector1.X;
-            double v2 = vector1.Y;
-            double v3 = vector1.Z;
-            double v4 = vector2.X;
-            double v5 = vector2.Y;
-            double v6 = vector2.Z;
+            var x = vector1.Y * vector2.Z - vector1.Z * vector2.Y;
+            var y = vector1.Z * vector2.X - vector1.X * vector2.Z;
+            var z = vector1.X * vector2.Y - vector1.Y * vector2.X;
 
-            var x = v2 * v6 - v3 * v5;
-            var y = v3 * v4 - v1 * v6;
-            var z = v1 * v5 - v2 * v4;
-
-            var vector3 = new XYZ(x, y, z);
-            return vector3.ToPoint();
+            return new XYZ(x, y, z).ToPoint();
         }
 
         /// <summary>
@@ -162,14 +154,7 @@ namespace Geometry
             XYZ vector1 = point1.ToXyz();
             XYZ vector2 = point2.ToXyz();
 
-            double v1 = vector1.X;
-            double v2 = vector1.Y;
-            double v3 = vector1.Z;
-            double v4 = vector2.X;
-            double v5 = vector2.Y;
-            double v6 = vector2.Z;
-            var dotMatrix = (v1 * v4) + (v2 * v5) + (v3 * v6);
-            return dotMatrix;
+            return (vector1.X * vector2.X) + (vector1.Y * vector2.Y) + (vector1.Z * vector2.Z);
         }
     }
 }
