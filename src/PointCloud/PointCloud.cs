@@ -71,22 +71,22 @@ namespace PointCloud
         public static IDictionary GetScanPC(List<Revit.Elements.Element> pointCloudInstances)
         {
             // Create a list to store the get scans
-            IList<string> guidscans = new List<string>();
+            IList<string> scans = new List<string>();
             // Create a list to store the scan of the origin
-            List<XYZ> guidsorigin = new List<XYZ>();
+            List<XYZ> origins = new List<XYZ>();
 
             foreach (Revit.Elements.Element dynamoElement in pointCloudInstances)
             {
                 Autodesk.Revit.DB.PointCloudInstance pointCloudInstance = (Autodesk.Revit.DB.PointCloudInstance)dynamoElement.InternalElement;
                 IList<string> scan = pointCloudInstance.GetScans();
-                guidscans.Add(string.Join(", ", scan));
+                scans.Add(string.Join(", ", scan));
                 XYZ origin = pointCloudInstance.GetScanOrigin(scan[0]);
-                guidsorigin.Add(origin);
+                origins.Add(origin);
             }
             return new Dictionary<string, object>
             {
-                { "GetScans", guidscans },
-                { "ScanOrigin", guidsorigin }
+                { "GetScans", scans },
+                { "ScanOrigin", origins }
             };
         }
 

@@ -100,8 +100,8 @@ namespace RevitModel
             TransactionManager.Instance.EnsureInTransaction(m_doc);
             ElementId vsheetId = sheet.InternalElement.Id;
             ElementId vviewId = view.InternalElement.Id;
-            XYZ blim = new XYZ(point.X, point.Y, point.Z);
-            Viewport viewport = Viewport.Create(m_doc, vsheetId, vviewId, blim);
+            XYZ location = new XYZ(point.X, point.Y, point.Z);
+            Viewport viewport = Viewport.Create(m_doc, vsheetId, vviewId, location);
             TransactionManager.Instance.TransactionTaskDone();
             return viewport.ToDSType(true);
         }
