@@ -114,13 +114,16 @@ namespace Tests
             Assert.Equal(new[] { "Shared Parameter Added Successfully" }, RevitModel.Parameter.AddShareParameterToFamily(valve, "Design Flow", "PG_MECHANICAL", true));
             Assert.Single(doc.Application.Documents);
             Assert.Contains("Design Flow", doc.EditFamily(family).FamilyManager.Parameters.Select(p => p.Definition.Name));
-            Assert.Equal(new[] { "Parameter Name Has Created In Family" }, RevitModel.Parameter.AddShareParameterToFamily(valve, "Design Flow", "PG_MECHANICAL", true));
+            Assert.Equal(new[] { "Parameter Name Has Created In Family", "The family already has a parameter named Design Flow" }, RevitModel.Parameter.AddShareParameterToFamily(valve, "Design Flow", "PG_MECHANICAL", true));
             var open = doc.Application.Documents.Size;
             Assert.Equal(new[] { "Remove Shared Parameter Successfully" }, RevitModel.Parameter.RemoveShareParameterToFamily(valve, "Design Flow"));
             Assert.Equal(open, doc.Application.Documents.Size);
             Assert.Empty(doc.EditFamily(family).FamilyManager.Parameters);
 
-            Assert.Single(RevitModel.Parameter.DeleteNonSharedProjectParam(null, "Flow Note"));
+            var create = doc.Application.Create;
+            doc.ParameterBindings.Insert(new Parameter(source, "Pipe Note", StorageType.String).Definition, create.NewInstanceBinding(create.NewCategorySet()), BuiltInParameterGroup.PG_TEXT);
+            Assert.Null(RevitModel.Parameter.DeleteNonSharedProjectParam(null, "Flow Note"));
+            Assert.Single(RevitModel.Parameter.DeleteNonSharedProjectParam(null, "Pipe Note"));
             Assert.False(RevitModel.Parameter.DeleteSharedParameters(null, false));
             Assert.True(RevitModel.Parameter.DeleteSharedParameters(null, true));
             Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(SharedParameterElement)));
@@ -180,7 +183,7 @@ namespace Tests
             var messages = RevitModel.Parameter.Transfer(source.Wrap(), NewPipe(doc, XYZ.BasisX, XYZ.BasisY).Wrap(), "Flow Note");
 
             var missing = "Parameter Not Exit In Element Target, Check Again Parameter Name";
-            Assert.Equal(new[] { missing, missing }, messages);
+            Assert.Equal(new[] { missing }, messages);
         }
     }
 }

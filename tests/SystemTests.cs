@@ -26,7 +26,7 @@ namespace Tests
 
             Assert.Equal("Exported to" + folder, RevitModel.Export.ExportPCF(null, part.Wrap(), folder, "spool"));
             Assert.Contains("    ITEM-DESCRIPTION Elbow 90", File.ReadAllLines(folder + "\\spool.PCF"));
-            Assert.Equal(Path.Combine(folder, "plan"), RevitModel.Export.ExportDWG(folder, "plan", plan.Wrap()));
+            Assert.Equal(Path.Combine(folder, "plan.dwg"), RevitModel.Export.ExportDWG(folder, "plan", plan.Wrap()));
             Assert.Equal(new[] { "DWG R2018", plan.Id + " Level 1" }, File.ReadAllLines(Path.Combine(folder, "plan.dwg")));
             RevitModel.Export.ExportViewToFBX(folder, "model", view.Wrap());
             Assert.Equal(new[] { "FBX", view.Id + " {3D}" }, File.ReadAllLines(Path.Combine(folder, "model.fbx")));

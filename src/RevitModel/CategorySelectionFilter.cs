@@ -6,7 +6,7 @@ namespace RevitModel
 	[IsVisibleInDynamoLibrary(false)]
 	public class CategorySelectionFilter : ISelectionFilter
 	{
-		static string category;
+		string category;
 		public CategorySelectionFilter(string cat)
 		{
 			category = cat;
@@ -14,7 +14,7 @@ namespace RevitModel
 		public bool AllowElement(Autodesk.Revit.DB.Element element)
 		{
 							
-			return element.Category.Name == category;
+			return element.Category?.Name == category;
 		}
 		public bool AllowReference(Reference refer, XYZ point)
 		{

@@ -31,10 +31,11 @@ namespace RevitModel
                 TransactionManager.Instance.TransactionTaskDone();
                 return "Exported to" + folder;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                TransactionManager.Instance.TransactionTaskDone();
 
-                throw new ArgumentException("Can't export element, please select element Fabrication");
+                throw new ArgumentException("Can't export element, please select element Fabrication", ex);
             }
             
                     
@@ -53,7 +54,7 @@ namespace RevitModel
                 doc.Export(Directory, filename, collectionIds, option);
                 TransactionManager.Instance.TransactionTaskDone();
                 
-                return Path.Combine(Directory, filename);
+                return Path.Combine(Directory, filename.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase) ? filename : filename + ".dwg");
             }
              
             catch (Exception e)
@@ -70,7 +71,7 @@ namespace RevitModel
             viewSet.Insert((Autodesk.Revit.DB.View3D)View3DExport.InternalElement);
             FBXExportOptions option = new FBXExportOptions();
             document.Export(Directory, filename, viewSet, option);
-            return Path.Combine(Directory, filename);
+            return Path.Combine(Directory, filename.EndsWith(".fbx", StringComparison.OrdinalIgnoreCase) ? filename : filename + ".fbx");
         }
 
 

@@ -56,6 +56,7 @@ namespace RevitModel
             }
             catch
             {
+                TransactionManager.Instance.ForceCloseTransaction();
                 return null;
             }
         }

@@ -135,6 +135,8 @@ namespace RevitModel
             RevitLinkInstance link = null;
 
             Document _doc = doc ?? DocumentManager.Instance.CurrentDBDocument;
+            if (Array.IndexOf(new[] { "null", "-1", "0", "1", "2" }, linkoptions) < 0)
+                return null;
             TransactionManager.Instance.EnsureInTransaction(_doc);
 
             ModelPath linkPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(path);

@@ -24,6 +24,8 @@ namespace RevitModel
             var revitDoc = doc ?? DocumentManager.Instance.CurrentDBDocument;
             var map = revitDoc.ParameterBindings;
             var openFile = revitDoc.Application.OpenSharedParameterFile();
+            if (openFile == null)
+                throw new Exception("Please Insert File Share Parameter");
 
             var categorySet = revitDoc.Application.Create.NewCategorySet();
             foreach (var category in categories)
@@ -53,6 +55,7 @@ namespace RevitModel
             var definition = FindDefinitionByName(parameterName, openFile);
             if (definition == null)
             {
+                TransactionManager.Instance.TransactionTaskDone();
                 throw new Exception("Parameter definition for \""+ parameterName + "\" not found.");
             }
 
@@ -131,7 +134,7 @@ namespace RevitModel
             }
             catch (Exception ex)
             {
-                throw new NullReferenceException(ex.Message);
+                throw;
             }
 
 
@@ -179,7 +182,7 @@ namespace RevitModel
             {
                 var familyParaDef = para.Definition.Name;
 
-                if (parameterName.Contains(familyParaDef))
+                if (parameterName == familyParaDef)
                 {
                     message.Add("Parameter Name Has Created In Family");
                 }
@@ -208,6 +211,7 @@ namespace RevitModel
             }
             catch (Exception ex)
             {
+                message.Add(ex.Message);
 
             }
             TransactionManager.Instance.ForceCloseTransaction();
@@ -244,12 +248,14 @@ namespace RevitModel
                 {
                     message = "Parameter Not Exit In Element Source, Check Again Parameter Name";
                     list.Add(message);
+                    return list;
                     
                 }
                 if(targetHasParameter == false)
                 {
                     message = "Parameter Not Exit In Element Target, Check Again Parameter Name";
                     list.Add(message);
+                    return list;
                 }
 
                 var targetParam = inputtarget.LookupParameter(parameterName);
@@ -348,6 +354,7 @@ namespace RevitModel
                 }
                 catch (Exception ex)
                 {                 
+                    throw;
                 }
             }
             catch (Exception ex)
@@ -389,13 +396,16 @@ namespace RevitModel
                   .WhereElementIsNotElementType()
                   .OfClass(typeof(ParameterElement))
                   .Cast<ParameterElement>()
+                  .Where(e => !(e is SharedParameterElement))
                   .FirstOrDefault(e => e.GetDefinition().Name.Equals(parametername));
 
 
 
             if (projectParameter != null)
             {
-                return revitDoc.Delete(projectParameter.Id);
+                var deleted = revitDoc.Delete(projectParameter.Id);
+                TransactionManager.Instance.TransactionTaskDone();
+                return deleted;
             }
             else
             {

@@ -91,6 +91,8 @@ namespace RevitModel
             }
             catch (Exception ex)
             {
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
 
                 return null;
             }

@@ -45,6 +45,8 @@ namespace RevitModel
             Document m_doc = v.Document;
             Autodesk.Revit.DB.Element titleblock = new FilteredElementCollector(m_doc, v.Id).OfCategory(BuiltInCategory.OST_TitleBlocks)
             .ToElements().FirstOrDefault();
+            if (titleblock == null)
+                return null;
             double width = titleblock.get_Parameter(BuiltInParameter.SHEET_WIDTH).AsDouble();
 
             double height = titleblock.get_Parameter(BuiltInParameter.SHEET_HEIGHT).AsDouble();

@@ -187,6 +187,7 @@ namespace RevitModel
                             Autodesk.Revit.DB.Leader newLeader = copy.AddLeader(lType);
                             newLeader.End = new XYZ(end.X, end.Y, end.Z);
                             newLeader.Elbow = new XYZ(elbow.X, elbow.Y, elbow.Z);
+                            TransactionManager.Instance.TransactionTaskDone();
                         }
                         if (shape == "Arc")
                         {
@@ -204,6 +205,7 @@ namespace RevitModel
             }
             catch (Exception e)
             {
+                TransactionManager.Instance.TransactionTaskDone();
                 return null;
             }
         }
@@ -258,6 +260,8 @@ namespace RevitModel
             }
             catch (Exception e)
             {
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
                 return null;
             }
         }
@@ -281,6 +285,8 @@ namespace RevitModel
             }
             catch (Exception e)
             {
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
                 return null;
             }
         }

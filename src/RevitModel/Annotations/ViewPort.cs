@@ -136,6 +136,8 @@ namespace RevitModel
             }
             catch (Exception e)
             {
+                TransactionManager.Instance.TransactionTaskDone();
+                TransactionManager.Instance.ForceCloseTransaction();
                 return null;
             }
         }

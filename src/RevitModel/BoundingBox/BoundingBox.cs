@@ -71,6 +71,8 @@ namespace RevitModel
 				var minMaxX = Math.Min(max1Point.X, max2Point.X);
 				var minMaxY = Math.Min(max1Point.Y, max2Point.Y);
 				var minMaxZ = Math.Min(max1Point.Z, max2Point.Z);
+				if (maxMinX > minMaxX || maxMinY > minMaxY || maxMinZ > minMaxZ)
+					return null;
 
 				var crossBoundingBoxXyz =
 				new Autodesk.Revit.DB.BoundingBoxXYZ()
@@ -114,6 +116,7 @@ namespace RevitModel
 			foreach (var pt in points)
 			{
 				ModelCurve c = MakeModelCurve(pt[0], pt[1]);
+				if (c != null)
 				a.Add(c.ToDSType(true));
 			}
 			RevitServices.Transactions.TransactionManager.Instance.TransactionTaskDone();
