@@ -48,7 +48,7 @@ namespace MEP
         public static IDictionary AddInsulation(List<Element>duct , Element ductInsulationType , double Thickness)
         {
             string result = "";
-            var doc = duct.FirstOrDefault().InternalElement.Document;
+            var doc = ductInsulationType.InternalElement.Document;
             var insulationTypeId = doc.GetElement(ductInsulationType.UniqueId).Id;
             Thickness = Thickness * 0.00328084;
             try
@@ -64,6 +64,7 @@ namespace MEP
             }
             catch (Exception e)
             {
+                TransactionManager.Instance.TransactionTaskDone();
                 result = e.Message;
             }
             

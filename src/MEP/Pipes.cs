@@ -50,7 +50,7 @@ namespace MEP
         [NodeCategory("Create")]
         public static IDictionary AddInsulation([DefaultArgumentAttribute("null")]Document doc , List<Element> elements, Element pipeInsulationType, double insulationThickness)
         {
-            var Doc = elements.FirstOrDefault().InternalElement.Document;
+            var Doc = doc ?? pipeInsulationType.InternalElement.Document;
             var insulationTypeId = Doc.GetElement(pipeInsulationType.UniqueId).Id;
             insulationThickness = insulationThickness * 0.00328084;
             string result;
@@ -67,6 +67,7 @@ namespace MEP
             }
             catch (Exception e)
             {
+                TransactionManager.Instance.TransactionTaskDone();
                 result = e.Message;
             }
             return new Dictionary<string, object>
@@ -141,7 +142,11 @@ namespace MEP
         public static Connector FindConnectedTo(Element pipesElement, Point Point)
         {
             var pipe = pipesElement.InternalElement as Autodesk.Revit.DB.Plumbing.Pipe;
+            if (pipe == null)
+                throw new ArgumentException("Element is not a pipe");
             var first = FindConnector(pipe, Point);
+            if (first == null)
+                return null;
             ConnectorSet connectors = first.AllRefs;
             foreach (Connector con in connectors)
             {
