@@ -74,7 +74,7 @@ namespace Geometry
         {
 
             double distance = point.DistanceTo(curve);
-            if (distance == 0)
+            if (distance < List.Number.PRECISION)
             {
                 return true;
             }
@@ -88,7 +88,7 @@ namespace Geometry
         {
 
             double distance = point.DistanceTo(plane);
-            if (distance == 0)
+            if (distance < List.Number.PRECISION)
             {
                 return true;
             }
@@ -117,6 +117,8 @@ namespace Geometry
             Point intersection = null;
 
             double t = ((B.X * AB.Y) - (B.Y * AB.X)) / ((B.X * A.Y) - (B.Y * A.X));
+            if (Double.IsNaN(t))
+                return null;
             if (!Double.IsInfinity(t))
             {
 

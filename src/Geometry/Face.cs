@@ -41,6 +41,8 @@ namespace Geometry
             try
             {
                 var vertices = Vertex(planarFace);
+                if (vertices.Count == 3)
+                    vertices.Add(vertices[0]);
 
                 //Check for vertical (constant x or y, or zero vector in z normal direction)
                 var d1 = vertices[0].X;
@@ -82,6 +84,8 @@ namespace Geometry
             try
             {
                 var vertices = Vertex(planarFace);
+                if (vertices.Count == 3)
+                    vertices.Add(vertices[0]);
 
                 //Check for horizontal (zero vector in z normal direction)
                 var d1 = vertices[0].Z;

@@ -85,6 +85,8 @@ namespace Geometry
         public static Autodesk.DesignScript.Geometry.Solid CreateCutPlaneSolid(Revit.Elements.Element floorPlan)
         {
             View floorPlanView = floorPlan.InternalElement as View;
+            if (!(floorPlanView is ViewPlan))
+                throw new ArgumentException("floorPlan is not a plan view");
 
             var bb = floorPlanView.get_BoundingBox(null); // in model space
             var viewBasePlane = floorPlanView.SketchPlane.GetPlane();
