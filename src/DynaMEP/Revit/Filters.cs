@@ -56,7 +56,7 @@ namespace DynaMEP.Revit
         public bool AllowElement(Element elem)
         {
             List<bool> result = new List<bool>();
-            if (categories.Name == elem.Category.Name)
+            if (categories.Name == elem.Category?.Name)
             {
 
                 return true;

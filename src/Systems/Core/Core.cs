@@ -157,7 +157,8 @@ namespace Systems
             try
             {
                 Bitmap bmp = new Bitmap(image);
-                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Icon);
+                var encoder = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders().FirstOrDefault(c => c.FilenameExtension.Split(';').Contains("*" + Path.GetExtension(path).ToUpperInvariant()));
+                bmp.Save(path, encoder != null ? new System.Drawing.Imaging.ImageFormat(encoder.FormatID) : System.Drawing.Imaging.ImageFormat.Icon);
                 return bmp;
             }
             catch (Exception)
