@@ -117,9 +117,7 @@ namespace Geometry
             Point intersection = null;
 
             double t = ((B.X * AB.Y) - (B.Y * AB.X)) / ((B.X * A.Y) - (B.Y * A.X));
-            if (Double.IsNaN(t))
-                return null;
-            if (!Double.IsInfinity(t))
+            if (!Double.IsInfinity(t) && !Double.IsNaN(t))
             {
 
                 double tx = A1.X + t * A.X;
